@@ -116,7 +116,7 @@ namespace Fennetix.Data.DataEngine.Functions
             {
                 // Only an Int count with a String character takes the string overload; any other
                 // pair goes to the object overload, whose result is wrapped with FromObject.
-                if (v0.Type == VariantType.Int && v1.Type == VariantType.String)
+                if (v0.Type == VariantType.Integer && v1.Type == VariantType.String)
                     return new Variant(Strings.StrDup((int)v0, (string)v1));
                 else return Variant.FromObject(Strings.StrDup((int)v0, v1.ToObject()));
             }

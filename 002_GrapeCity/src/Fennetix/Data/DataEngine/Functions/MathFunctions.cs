@@ -10,7 +10,7 @@ namespace Fennetix.Data.DataEngine.Functions
 		/// Arguments are converted to double, or to int for BigMul, before the System.Math call.
 		/// Out-of-domain input gives NaN or infinity, e.g. Sqrt(-1) is NaN.
 		/// </summary>
-		static class MathFunctions
+		static partial class MathFunctions
 		{
 			public static Variant Log(Variant v0)
 			{

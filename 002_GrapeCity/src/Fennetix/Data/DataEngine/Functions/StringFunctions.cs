@@ -13,7 +13,7 @@ namespace Fennetix.Data.DataEngine.Functions
 		/// or -1. The Variant[] overloads need at least three arguments and throw ArgumentException
 		/// for fewer.
 		/// </summary>
-		static class StringFunctions
+		static partial class StringFunctions
 		{
 			public static Variant Asc(Variant v0)
 			{
@@ -298,7 +298,7 @@ namespace Fennetix.Data.DataEngine.Functions
 					case VariantType.Boolean: return new Variant(Strings.Len((bool)v0));
 					case VariantType.Integer: return new Variant(Strings.Len((int)v0));
 					case VariantType.Long: return new Variant(Strings.Len((long)v0));
-					case VariantType.Ulong: return new Variant(Strings.Len((ulong)v0));
+					case VariantType.ULong: return new Variant(Strings.Len((ulong)v0));
 					case VariantType.Decimal: return new Variant(Strings.Len((decimal)v0));
 					case VariantType.Single: return new Variant(Strings.Len((float)v0));
 					case VariantType.Double: return new Variant(Strings.Len((double)v0));
