@@ -39,7 +39,7 @@ namespace GrapeCity.Enterprise.Data.Expressions
 			}
 			if (!text.StartsWith("="))
 			{
-				return new ConstantExpressionInfo(text, text, ExpressionResultType.String, false);
+				return new ConstantExpressionInfo("", text, ExpressionResultType.String, false);
 			}
 			return new ExpressionParser(text.Substring(1)).ParseAll();
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace GrapeCity.Enterprise.Data.Expressions
 {
@@ -12,7 +13,21 @@ namespace GrapeCity.Enterprise.Data.Expressions
 			Name = name;
 		}
 
+		private static readonly Regex FieldPattern = new Regex(@"^Fields!(\w+)(\.Value)?$", RegexOptions.IgnoreCase);
+
 		public string Name { get; }
+
+		/// <summary>
+		/// The field a Fields!Name.Value node reads, or null for any other name.
+		/// </summary>
+		public string FieldName
+		{
+			get
+			{
+				Match match = FieldPattern.Match(Name);
+				return match.Success ? match.Groups[1].Value : null;
+			}
+		}
 
 		protected override string Print() => Name;
 

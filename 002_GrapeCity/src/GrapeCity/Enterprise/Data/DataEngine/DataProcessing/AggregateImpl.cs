@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GrapeCity.Enterprise.Data.DataEngine.Aggregates;
 using GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation;
-using GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation.Eval;
+using static GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation.Eval;
 using GrapeCity.Enterprise.Data.Expressions;
 using GrapeCity.Enterprise.Data.Expressions.Evaluation;
 
@@ -157,12 +157,12 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 			{
 				return new Aggr(aggregateFunction, new EvalFn[1]
 				{
-					DataEngine.ExpressionEvaluation.Eval.Eval.Compile(expr, cc)
+					DataEngine.ExpressionEvaluation.Eval.Compile(expr, cc)
 				});
 			}
 			AggregateInfo aggregateInfo = AggregateHelper.Describe(expr as FunctionExpressionInfo ?? (FunctionExpressionInfo)ExpressionInfo.Parse($"=First({expr.Expression})"));
 			return new Aggr(aggregateInfo.Func, (from a in aggregateInfo.Arguments
-												select DataEngine.ExpressionEvaluation.Eval.Eval.Compile(a, cc)).ToArray());
+												select DataEngine.ExpressionEvaluation.Eval.Compile(a, cc)).ToArray());
 		}
 	}
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using GrapeCity.Enterprise.Data.Expressions.Tools;
-using GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation.Eval;
+using static GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation.Eval;
 using DataSet = GrapeCity.Enterprise.Data.DataEngine.Def.DataSet;
 
 namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing

@@ -2,7 +2,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 {
 	using System;
 	using System.Diagnostics;
-	using GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation.Eval;
+	using static GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation.Eval;
 	using System.Diagnostics.CodeAnalysis;
 	using GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation;
 

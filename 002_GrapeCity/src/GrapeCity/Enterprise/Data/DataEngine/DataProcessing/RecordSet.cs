@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using GrapeCity.Enterprise.Data.DataEngine.Aggregates;
 using GrapeCity.Enterprise.Data.Expressions.Evaluation;
 
 namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
@@ -14,10 +15,16 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 
 		private readonly Record[] _records;
 
-		public RecordSet(IEnumerable<Record> records)
+		public RecordSet(IEnumerable<Record> records, IAggregateDataProvider aggregateDataProvider = null)
 		{
 			_records = records.ToArray();
+			AggregateDataProvider = aggregateDataProvider;
 		}
+
+		/// <summary>
+		/// Says which fields arrive already aggregated; null when none do.
+		/// </summary>
+		public IAggregateDataProvider AggregateDataProvider { get; }
 
 		public Collections.IReadOnlyList<Record> Records => this;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Fennetix.Data.DataEngine.Functions;
+using GrapeCity.Enterprise.Data.DataEngine.Aggregates;
 using GrapeCity.Enterprise.Data.DataEngine.DataProcessing;
 using GrapeCity.Enterprise.Data.Expressions;
 using GrapeCity.Enterprise.Data.Expressions.Evaluation;
@@ -37,6 +37,11 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 			/// The ordinals of the data set's fields; a field it does not name reads as Nothing.
 			/// </summary>
 			public IDictionary<string, int> FieldNameIndex { get; set; }
+
+			/// <summary>
+			/// The source of fields that arrive already aggregated, if any.
+			/// </summary>
+			public IAggregateDataProvider AggregateDataProvider { get; set; }
 		}
 
 		/// <summary>
@@ -76,8 +81,6 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 			public ILookupStore<ExpressionInfo> Lookup { get; }
 		}
 
-		private static readonly Regex FieldPattern = new Regex(@"^Fields!(\w+)(\.Value)?$", RegexOptions.IgnoreCase);
-
 		public static EvalFn Compile(ExpressionInfo expr, CompileContext context = null)
 		{
 			switch (expr)
@@ -86,7 +89,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 					Variant value = Variant.FromObject(constant.Value);
 					return _ => value;
 				case IdentifierExpressionInfo identifier:
-					return CompileName(identifier.Name, context);
+					return CompileName(identifier, context);
 				case CompoundExpressionInfo compound:
 					return CompileOperator(compound, context);
 				case IntrinsicCastExpressionInfo cast:
@@ -101,12 +104,11 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 
 		private static Record GetRecord(IContext ctx) => ctx is Context context ? context.Record : ctx.Data.FirstOrDefault();
 
-		private static EvalFn CompileName(string name, CompileContext context)
+		private static EvalFn CompileName(IdentifierExpressionInfo identifier, CompileContext context)
 		{
-			Match field = FieldPattern.Match(name);
-			if (field.Success)
+			string fieldName = identifier.FieldName;
+			if (fieldName != null)
 			{
-				string fieldName = field.Groups[1].Value;
 				if (context?.FieldNameIndex == null)
 				{
 					return ctx => Variant.FromObject(new Fields(GetRecord(ctx))[fieldName]?.Value);
@@ -114,7 +116,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 				int ordinal = context.FieldNameIndex.TryGetValue(fieldName, out int index) ? index : -1;
 				return ctx => GetRecord(ctx) is Record record && ordinal >= 0 && ordinal < record.Count ? record[ordinal] : Variant.Null;
 			}
-			return ctx => Variant.FromObject(ResolveName(name, ctx));
+			return ctx => Variant.FromObject(ResolveName(identifier.Name, ctx));
 		}
 
 		/// <summary>

@@ -79,6 +79,8 @@ namespace GrapeCity.Enterprise.Data.Expressions.Evaluation
 					return new Variant(VariantType.Char, value);
 				case Array _:
 					return new Variant(VariantType.Array, value);
+				case DataEngine.Aggregates.Aggregate _:
+					return new Variant(VariantType.Aggregate, value);
 			}
 			return new Variant(VariantType.Object, value);
 		}

@@ -23,7 +23,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
         {
             // The root report has no parent scope and sits at index 0; a Report region always
             // yields Report halves, so the casts below hold.
-            Pair<Def.Region> result = ProcessRegion(aggregateParent: null, report, 0, rsp);
+            Pair<Def.Region> result = ProcessRegion(parent: null, report, 0, rsp);
             return new Pair<Def.Report>((Def.Report)result.Aggregate, (Def.Report)result.Result);
         }
 
@@ -51,7 +51,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
                 // The data provider getter is only wired when the record set provider has data;
                 // without it the scope has no aggregate source.
                 scope = new AggregateScope(region, parent, index,
-                    getter: rsp?.Data != null ? (() => rsp.Data.AggregateDataProvider) : null);
+                    adp: rsp?.Data != null ? (() => rsp.Data.AggregateDataProvider) : null);
             }
             // Child regions get scopes up front, in content order, so that references between
             // sibling regions can resolve; only DataSet children get a provider getter, looked up
