@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Resources;
-using GrapeCity.Enterprise.Data.Common;
 using GrapeCity.Enterprise.Data.DataEngine.Aggregates;
 using GrapeCity.Enterprise.Data.DataEngine.Collections;
 using GrapeCity.Enterprise.Data.DataEngine.Extensions;
