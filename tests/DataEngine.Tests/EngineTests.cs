@@ -25,5 +25,53 @@ namespace DataEngine.Tests
 			Assert.Equal(new[] { new object[] { "North", 12m, 2 }, new object[] { "South", 13m, 2 }, new object[] { "East", 3m, 1 } }, Groups(list));
 			Assert.Equal(new[] { new object[] { "Bolt" }, new object[] { "Nut" } }, Groups(list.Groups[0].Regions[0]));
 		}
+	
+		private static readonly ExpressionInfo[] RegionAndSum = { "=Fields!Region.Value", "=Sum(Fields!Amount.Value)" };
+
+		[Fact]
+		public void GroupFiltersOnAggregatesKeepPassingGroupsAndSortsOrderThem()
+		{
+			var filter = new Def.Filter("=Sum(Fields!Amount.Value)", Def.FilterOperator.GreaterThan, new ExpressionInfo[] { "=10" });
+			var sort = new Def.Sort("=Sum(Fields!Amount.Value)", Def.SortDirection.Descending);
+			var list = Top(Run(Grouped("Region", "=Fields!Region.Value", Fields(RegionAndSum), new[] { filter }, new[] { sort })))[0];
+
+			Assert.Equal(new[] { new object[] { "South", 13m }, new object[] { "North", 12m } }, Groups(list));
+		}
+
+		[Fact]
+		public void DataSetFiltersDropRecordsBeforeGrouping()
+		{
+			var report = new Def.Report("Report", Regions(new Def.DataSet("Sales",
+				new[] { new Def.Filter("=Fields!Product.Value", Def.FilterOperator.NotEqual, new ExpressionInfo[] { "Nut" }) },
+				Regions(Grouped("Region", "=Fields!Region.Value", Fields(RegionAndSum))))));
+			var list = Top(ReportProcessor.Run(report, Context(("Sales", Sales))))[0];
+
+			Assert.Equal(new[] { new object[] { "North", 5m }, new object[] { "East", 3m }, new object[] { "South", 1m } }, Groups(list));
+		}
+
+		[Fact]
+		public void AnAggregateScopedToTheDataSetGivesItsTotalInEveryGroup()
+		{
+			var list = Top(Run(Grouped("Region", "=Fields!Region.Value", Fields("=Fields!Region.Value", "=Sum(Fields!Amount.Value, \"Sales\")"))))[0];
+
+			Assert.Equal(new[] { new object[] { "North", 28m }, new object[] { "South", 28m }, new object[] { "East", 28m } }, Groups(list));
+		}
+
+		[Fact]
+		public void SubreportsRunOnTheRecordsTheirParametersSelect()
+		{
+			var customers = Records(new[] { "Id", "Name" }, new object[] { 1, "Ann" }, new object[] { 2, "Bob" });
+			var orders = Records(new[] { "CustomerId", "Total" }, new object[] { 1, 10 }, new object[] { 2, 4 }, new object[] { 1, 5 });
+			var inner = new Def.Report("Orders", Regions(new Def.DataSet("Orders", null, Fields("=Sum(Fields!Total.Value)"))));
+			var subreport = new Def.Subreport("CustomerOrders", inner, new[] { new Def.Parameter("CustomerId", "=Fields!Id.Value") }, new ExpressionInfo[] { "=Fields!Id.Value" });
+			var report = Report("Customers", Grouped("Customer", "=Fields!Id.Value", new Def.Content(new ExpressionInfo[] { "=Fields!Name.Value" }, new[] { subreport })));
+			ReportContextFn context = (r, parameters) => parameters.Length == 0
+				? Context(("Customers", customers))(r, parameters)
+				: Context(("Orders", new RecordSet(orders.Where(o => o[0].Equals(GrapeCity.Enterprise.Data.Expressions.Evaluation.Variant.FromObject(parameters[0].Value))))))(r, parameters);
+
+			var groups = ((DataTree<object>.List)Top(ReportProcessor.Run(report, context))[0]).Groups;
+			var totals = groups.Select(g => ((DataTree<object>.List)g.Regions[0]).Groups[0].Regions[0].Scope.Values[0]).ToArray();
+			Assert.Equal(new object[] { 15m, 4m }, totals);
+		}
 	}
 }
