@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GrapeCity.Enterprise.Data.DataEngine.Aggregates;
+using GrapeCity.Enterprise.Data.DataEngine.Extensions;
 using GrapeCity.Enterprise.Data.Expressions;
 using GrapeCity.Enterprise.Data.Expressions.Evaluation;
 using static GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation.Eval;
@@ -42,8 +43,8 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 					data = data.MakeContext(data.DataSets.GetDataSet(set.Name) ?? RecordSet.Empty);
 					dataSet = set;
 					break;
-				case Def.Tablix _:
-					throw new NotSupportedException("Tablix regions are not supported by the aggregate pass.");
+				case Def.Tablix tablix:
+					return MakeTablix(tablix, data, dataSet);
 			}
 			return new DataTree<Aggregate>.List(MakeScope(region.Content, Filter(region.Filters, data, dataSet), dataSet), new DataTree<Aggregate>.Scope[0], region.Name);
 		}
@@ -80,37 +81,10 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 		private static ExecutionContext Join(ExecutionContext data, IEnumerable<ExecutionContext> parts) =>
 			data.MakeContext(new RecordSet(parts.SelectMany(p => p.Data.Records), data.Data.AggregateDataProvider));
 
-		/// <summary>
-		/// One group per distinct value of the group expressions, in the order of first appearance;
-		/// one per record for a detail group, and one for all records without a group. The group
-		/// filters and the sorts then apply to the groups.
-		/// </summary>
 		private DataTree<Aggregate>.DataRegion MakeList(Def.List list, ExecutionContext data, Def.DataSet dataSet)
 		{
 			data = Filter(list.Filters, data, dataSet);
-			IEnumerable<ExecutionContext> groups;
-			if (list.Group == null)
-			{
-				groups = new[] { data };
-			}
-			else if (list.Group.IsDetail())
-			{
-				groups = Split(data);
-			}
-			else
-			{
-				CompileContext compileContext = MakeCompileContext(dataSet, data.Data);
-				EvalFn[] keyFns = list.Group.GroupExpressions.Select(e => Compile(e, compileContext)).ToArray();
-				groups = data.Data.Records
-					.GroupBy(r => keyFns.Select(fn => fn(new Context(r, null, data.ExpressionContext, data.DataSets.LookupStore))).ToArray(), new KeyComparer())
-					.Select(g => data.MakeContext(new RecordSet(g, data.Data.AggregateDataProvider)));
-			}
-			if (list.Group != null)
-			{
-				groups = Filters.Make<ExecutionContext>(list.Group.Filters, fields => Filters.MakeFieldsFn(fields, list.GroupContent, dataSet))(groups);
-			}
-			groups = SortingImpl.MakeFn(list.Sort, list.GroupContent, dataSet)(groups);
-
+			IEnumerable<ExecutionContext> groups = MakeGroups(list.Group, list.Sort, list.GroupContent, data, dataSet);
 			DataTree<Aggregate>.Scope listScope = MakeScope(list.Content, data, dataSet);
 			var groupScopes = groups.Select(g => MakeScope(list.GroupContent ?? Def.Content.Empty, g, dataSet)).ToList();
 			if (groupScopes.Count == 0 && list.HandleEmptyGroups)
@@ -119,6 +93,92 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 				groupScopes.Add(MakeScope(list.GroupContent ?? Def.Content.Empty, data.MakeContext(RecordSet.Empty), dataSet));
 			}
 			return new DataTree<Aggregate>.List(listScope, groupScopes.ToArray(), list.Name);
+		}
+
+		/// <summary>
+		/// One group per distinct value of the group expressions, in the order of first appearance;
+		/// one per record for a detail group, and one for all records without a group. The group
+		/// filters and then the sorts apply to the groups.
+		/// </summary>
+		private static IEnumerable<ExecutionContext> MakeGroups(Def.Group group, Def.Sort[] sort, Def.Content groupContent, ExecutionContext data, Def.DataSet dataSet)
+		{
+			IEnumerable<ExecutionContext> groups;
+			if (group == null)
+			{
+				groups = new[] { data };
+			}
+			else if (group.IsDetail())
+			{
+				groups = Split(data);
+			}
+			else
+			{
+				CompileContext compileContext = MakeCompileContext(dataSet, data.Data);
+				EvalFn[] keyFns = group.GroupExpressions.Select(e => Compile(e, compileContext)).ToArray();
+				groups = data.Data.Records
+					.GroupBy(r => keyFns.Select(fn => fn(new Context(r, null, data.ExpressionContext, data.DataSets.LookupStore))).ToArray(), new KeyComparer())
+					.Select(g => data.MakeContext(new RecordSet(g, data.Data.AggregateDataProvider)));
+			}
+			if (group != null)
+			{
+				groups = Filters.Make<ExecutionContext>(group.Filters, fields => Filters.MakeFieldsFn(fields, groupContent, dataSet))(groups);
+			}
+			return SortingImpl.MakeFn(sort, groupContent, dataSet)(groups).ToArray();
+		}
+
+		/// <summary>
+		/// The member trees of both axes mirror the definition's, hidden cross members included; the
+		/// leaf instances of each axis are numbered in depth-first order, and that number indexes the
+		/// body. A body cell holds the aggregates of its definition cell over the records its row and
+		/// its column share.
+		/// </summary>
+		private DataTree<Aggregate>.DataRegion MakeTablix(Def.Tablix tablix, ExecutionContext data, Def.DataSet dataSet)
+		{
+			// Sorting also numbers the records in order, which the intersection of rows and columns needs.
+			data = SortingImpl.Apply(Filter(tablix.Filters, data, dataSet), SortingImpl.MakeFn(tablix.Sorts, null, dataSet));
+			DataTree<Aggregate>.Scope corner = MakeScope(tablix.Content, data, dataSet);
+			var columnLeaves = new List<(int DefIndex, RecordSet Records)>();
+			var rowLeaves = new List<(int DefIndex, RecordSet Records)>();
+			DataTree<Aggregate>.TablixMember[] columns = MakeMembers(tablix.ColumnMembers, data, dataSet, LeafIndexes(tablix.ColumnMembers), columnLeaves);
+			DataTree<Aggregate>.TablixMember[] rows = MakeMembers(tablix.RowMembers, data, dataSet, LeafIndexes(tablix.RowMembers), rowLeaves);
+			DataTree<Aggregate>.TablixRow[] body = rowLeaves.Select(row => new DataTree<Aggregate>.TablixRow(columnLeaves.Select(column =>
+				MakeScope(tablix.Body[row.DefIndex].Cells[column.DefIndex], data.MakeContext(new RecordSet(row.Records.Intersect(column.Records, r => r.Index))), dataSet)).ToArray())).ToArray();
+			return new DataTree<Aggregate>.Tablix(corner, columns, rows, () => body, tablix.Name);
+		}
+
+		private static Dictionary<Def.TablixMember, int> LeafIndexes(Def.TablixMember[] members) =>
+			members.CollectLeafNodes(m => m.IsLeaf(), m => m.Members).Select((m, i) => (Member: m, Index: i)).ToDictionary(p => p.Member, p => p.Index);
+
+		private DataTree<Aggregate>.TablixMember[] MakeMembers(Def.TablixMember[] members, ExecutionContext data, Def.DataSet dataSet,
+			Dictionary<Def.TablixMember, int> leafIndexes, List<(int DefIndex, RecordSet Records)> leaves) =>
+			members.Select(member => member.Group == null
+				? MakeInstance(member, data, dataSet, leafIndexes, leaves)
+				: MakeCollection(member, data, dataSet, leafIndexes, leaves)).ToArray();
+
+		/// <summary>
+		/// A grouped member: an empty header with its own id, and one instance per group.
+		/// </summary>
+		private DataTree<Aggregate>.TablixMember MakeCollection(Def.TablixMember member, ExecutionContext data, Def.DataSet dataSet,
+			Dictionary<Def.TablixMember, int> leafIndexes, List<(int DefIndex, RecordSet Records)> leaves)
+		{
+			var header = new DataTree<Aggregate>.Scope(null, ++_lastId);
+			DataTree<Aggregate>.TablixMember[] instances = MakeGroups(member.Group, member.Sort, member.Header, data, dataSet)
+				.Select(g => MakeInstance(member, g, dataSet, leafIndexes, leaves)).ToArray();
+			return new DataTree<Aggregate>.TablixMember(header, true, -1, () => instances.ToReadOnlyList());
+		}
+
+		private DataTree<Aggregate>.TablixMember MakeInstance(Def.TablixMember member, ExecutionContext data, Def.DataSet dataSet,
+			Dictionary<Def.TablixMember, int> leafIndexes, List<(int DefIndex, RecordSet Records)> leaves)
+		{
+			DataTree<Aggregate>.Scope header = MakeScope(member.Header, data, dataSet);
+			int id = -1;
+			if (member.IsLeaf())
+			{
+				id = leaves.Count;
+				leaves.Add((leafIndexes[member], data.Data));
+			}
+			DataTree<Aggregate>.TablixMember[] members = MakeMembers(member.Members, data, dataSet, leafIndexes, leaves);
+			return new DataTree<Aggregate>.TablixMember(header, false, id, () => members.ToReadOnlyList());
 		}
 
 		/// <summary>

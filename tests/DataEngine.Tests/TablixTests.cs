@@ -1,0 +1,42 @@
+using System.Linq;
+using GrapeCity.Enterprise.Data.DataEngine.DataProcessing;
+using GrapeCity.Enterprise.Data.Expressions;
+using Xunit;
+using static DataEngine.Tests.Reports;
+using Def = GrapeCity.Enterprise.Data.DataEngine.Def;
+
+namespace DataEngine.Tests
+{
+	public class TablixTests
+	{
+		private static readonly RecordSet Sales = Records(new[] { "Region", "City", "Year", "Amount" },
+			new object[] { "North", "Oslo", 2023, 5 }, new object[] { "South", "Rome", 2023, 12 }, new object[] { "North", "Oslo", 2024, 7 },
+			new object[] { "North", "Bergen", 2023, 3 }, new object[] { "South", "Rome", 2024, 1 }, new object[] { "South", "Nice", 2024, 2 });
+
+		private static Def.TablixMember Member(string group, ExpressionInfo header, params Def.TablixMember[] members) =>
+			new Def.TablixMember(group == null ? null : new Def.Group(group, new ExpressionInfo[] { "=Fields!" + group + ".Value" }, null), null, Fields(header), members);
+
+		private static Def.TablixRow Row(params ExpressionInfo[] cells) => new Def.TablixRow(cells.Select(c => Fields(c)));
+
+		private static DataTree<object>.Tablix Run(Def.TablixMember[] columns, Def.TablixMember[] rows, params Def.TablixRow[] body) =>
+			(DataTree<object>.Tablix)Top(ReportProcessor.Run(Report("Sales", new Def.Tablix("Grid", null, columns, rows, null, body)), Context(("Sales", Sales))))[0];
+
+		private static object[][] Cells(DataTree<object>.Tablix tablix) => tablix.Body.Select(r => r.Cells.Select(c => c.Values[0]).ToArray()).ToArray();
+
+		private static object[] Headers(DataTree<object>.TablixMember member) => member.Members.Select(m => m.Header.Values[0]).ToArray();
+
+		private static readonly ExpressionInfo Sum = "=Sum(Fields!Amount.Value)";
+
+		[Fact]
+		public void RowAndColumnGroupsGiveHeadersAndCellsWithStaticTotals()
+		{
+			var tablix = Run(new[] { Member("Year", "=Fields!Year.Value"), Member(null, "Total") }, new[] { Member("Region", "=Fields!Region.Value"), Member(null, "Total") },
+				Row(Sum, Sum), Row(Sum, Sum));
+
+			Assert.Equal(new object[] { 2023, 2024 }, Headers(tablix.ColumnMembers[0]));
+			Assert.Equal(new object[] { "North", "South" }, Headers(tablix.RowMembers[0]));
+			Assert.Equal("Total", tablix.RowMembers[1].Header.Values[0]);
+			Assert.Equal(new[] { new object[] { 8m, 7m, 15m }, new object[] { 12m, 3m, 15m }, new object[] { 20m, 10m, 30m } }, Cells(tablix));
+		}
+	}
+}
