@@ -27,15 +27,34 @@ namespace DataEngine.Example
 				new Def.Content(new ExpressionInfo[] { "=Fields!Product.Value", "=Fields!Amount.Value" }), false);
 			var regions = new Def.List("Regions", null, null, new Def.Group("Region", new ExpressionInfo[] { "=Fields!Region.Value" }, null), null,
 				new Def.Content(new ExpressionInfo[] { "=Fields!Region.Value", "=Sum(Fields!Amount.Value)", "=Count(Fields!Amount.Value)" }, new[] { products }), false);
-			var report = new Def.Report("Sales report", new Def.Content(null, new[] { new Def.DataSet("Sales", null, new Def.Content(null, new Def.Region[] { regions })) }));
+			// Region rows by Product columns, with a total column.
+			ExpressionInfo sum = "=Sum(Fields!Amount.Value)";
+			var grid = new Def.Tablix("Grid", null,
+				new[] { Member("Product"), new Def.TablixMember(null, null, new Def.Content(new ExpressionInfo[] { "Total" }), null) },
+				new[] { Member("Region") }, null, new[] { new Def.TablixRow(new[] { new Def.Content(new[] { sum }), new Def.Content(new[] { sum }) }) });
+			var report = new Def.Report("Sales report", new Def.Content(null, new[] { new Def.DataSet("Sales", null, new Def.Content(null, new Def.Region[] { regions, grid })) }));
 
 			DataTree<object>.DataRegion tree = ReportProcessor.Run(report,
 				(r, parameters) => new ReportContext(new RecordSetProvider(new[] { new KeyValuePair<string, RecordSet>("Sales", sales) })));
 			Print(tree, "");
 		}
 
+		private static Def.TablixMember Member(string field) =>
+			new Def.TablixMember(new Def.Group(field, new ExpressionInfo[] { "=Fields!" + field + ".Value" }, null), null, new Def.Content(new ExpressionInfo[] { "=Fields!" + field + ".Value" }), null);
+
 		private static void Print(DataTree<object>.DataRegion region, string indent)
 		{
+			if (region is DataTree<object>.Tablix tablix)
+			{
+				// One line a row: its header, then its cells, under a line of the column headers.
+				Console.WriteLine(indent + region.Name + ":");
+				Console.WriteLine(indent + "  \t" + string.Join("\t", Leaves(tablix.ColumnMembers).Select(m => m.Header.Values[0])));
+				foreach (var (row, cells) in Leaves(tablix.RowMembers).Zip(tablix.Body))
+				{
+					Console.WriteLine(indent + "  " + row.Header.Values[0] + "\t" + string.Join("\t", cells.Cells.Select(c => c.Values[0])));
+				}
+				return;
+			}
 			Console.WriteLine(indent + region.Name + ":");
 			Print(region.Scope, indent + "  ");
 			if (region is DataTree<object>.List list)
@@ -47,6 +66,9 @@ namespace DataEngine.Example
 				}
 			}
 		}
+
+		private static IEnumerable<DataTree<object>.TablixMember> Leaves(IEnumerable<DataTree<object>.TablixMember> members) =>
+			members.SelectMany(m => m.IsCollection || m.Members.Count > 0 ? Leaves(m.Members) : new[] { m });
 
 		private static void Print(DataTree<object>.Scope scope, string indent)
 		{

@@ -38,5 +38,32 @@ namespace DataEngine.Tests
 			Assert.Equal("Total", tablix.RowMembers[1].Header.Values[0]);
 			Assert.Equal(new[] { new object[] { 8m, 7m, 15m }, new object[] { 12m, 3m, 15m }, new object[] { 20m, 10m, 30m } }, Cells(tablix));
 		}
+	
+		private static readonly Def.TablixMember[] Years = { Member("Year", "=Fields!Year.Value") };
+
+		[Fact]
+		public void CrossAggregateGivesTheOuterGroupsTotalInTheInnerRows()
+		{
+			var tablix = Run(Years, new[] { Member("Region", "=Fields!Region.Value", Member("City", "=Fields!City.Value")) },
+				Row("=CrossAggregate(Fields!Amount.Value, \"Sum\", \"Year\", \"Region\")"));
+
+			Assert.Equal(new[] { new object[] { 8m, 7m }, new object[] { 8m, 7m }, new object[] { 12m, 3m }, new object[] { 12m, 3m } }, Cells(tablix));
+		}
+
+		[Fact]
+		public void RunningValueRunsAlongTheCellsOfItsGroup()
+		{
+			var tablix = Run(Years, new[] { Member("Region", "=Fields!Region.Value") }, Row("=RunningValue(Fields!Amount.Value, Sum, \"Region\")"));
+
+			Assert.Equal(new[] { new object[] { 8m, 15m }, new object[] { 12m, 15m } }, Cells(tablix));
+		}
+
+		[Fact]
+		public void PreviousGivesTheSameColumnOfThePreviousRowGroup()
+		{
+			var tablix = Run(Years, new[] { Member("Region", "=Fields!Region.Value") }, Row("=Previous(Sum(Fields!Amount.Value))"));
+
+			Assert.Equal(new[] { new object[] { null, null }, new object[] { 8m, 7m } }, Cells(tablix));
+		}
 	}
 }
