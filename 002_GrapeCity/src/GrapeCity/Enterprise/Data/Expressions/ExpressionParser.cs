@@ -212,7 +212,7 @@ namespace GrapeCity.Enterprise.Data.Expressions
 			string method = parts[parts.Count - 1];
 			ExpressionInfo qualifier = parts.Count == 1 ? null : new IdentifierExpressionInfo(null, Join(parts, separators, parts.Count - 1));
 			ExpressionInfo[] arguments = ParseArguments();
-			if (qualifier == null && arguments.Length == 1 && Enum.TryParse(method, true, out IntrinsicType cast) && !int.TryParse(method, out _))
+			if (qualifier == null && arguments.Length == 1 && Enum.TryParse(method, true, out IntrinsicType cast))
 			{
 				return new IntrinsicCastExpressionInfo(Source(start), arguments[0], ExpressionResultType.Unknown, cast);
 			}

@@ -18,6 +18,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 	internal sealed class AggregateTreeGenerator
 	{
 		private readonly ReportContextFn _makeContext;
+		private readonly Dictionary<Def.Content, Func<ExecutionContext, Aggregate[]>> _fieldFns = new Dictionary<Def.Content, Func<ExecutionContext, Aggregate[]>>();
 		private int _lastId;
 
 		private AggregateTreeGenerator(ReportContextFn makeContext)
@@ -52,7 +53,12 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 		private DataTree<Aggregate>.Scope MakeScope(Def.Content content, ExecutionContext data, Def.DataSet dataSet)
 		{
 			ExecutionContext scope = data.MakeContext(++_lastId);
-			Aggregate[] values = AggregateImpl.MakeFn(MakeCompileContext(dataSet, data.Data), content.Fields)(scope);
+			// The fields of a content are compiled once, for its first scope, and serve all its scopes.
+			if (!_fieldFns.TryGetValue(content, out Func<ExecutionContext, Aggregate[]> fieldsFn))
+			{
+				_fieldFns.Add(content, fieldsFn = AggregateImpl.MakeFn(MakeCompileContext(dataSet, data.Data), content.Fields));
+			}
+			Aggregate[] values = fieldsFn(scope);
 			return new DataTree<Aggregate>.Scope(values, content.Regions.Select(r => MakeRegion(r, scope, dataSet)).ToArray(), scope.ScopeId.Value);
 		}
 

@@ -49,9 +49,12 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 		/// </summary>
 		public sealed class Context : IContext
 		{
+			private readonly Context _parent;
+			private RecordSet _data;
+
 			public Context(RecordSet data, IExpressionContext app, ILookupStore<ExpressionInfo> lookup)
 			{
-				Data = data ?? RecordSet.Empty;
+				_data = data ?? RecordSet.Empty;
 				App = app;
 				Lookup = lookup;
 			}
@@ -59,7 +62,8 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 			public Context(Record record, Context parent, IExpressionContext app, ILookupStore<ExpressionInfo> lookup)
 			{
 				Record = record;
-				Data = record == null ? RecordSet.Empty : parent?.Data ?? new RecordSet(new[] { record });
+				_parent = parent;
+				_data = record == null ? RecordSet.Empty : null;
 				App = app;
 				Lookup = lookup;
 			}
@@ -74,7 +78,10 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 
 			public Record Record { get; }
 
-			public RecordSet Data { get; }
+			/// <summary>
+			/// The records of the parent, or the context's own record; none without a record.
+			/// </summary>
+			public RecordSet Data => _data ?? (_data = _parent?.Data ?? new RecordSet(new[] { Record }));
 
 			public IExpressionContext App { get; }
 
@@ -236,9 +243,16 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 					return vbCall;
 				}
 			}
-			Func<IContext, object> target = call.Qualifier is IdentifierExpressionInfo name ? (ctx => ResolveName(name.Name, ctx))
-				: call.Qualifier == null ? (Func<IContext, object>)null
-				: Compile(call.Qualifier, context) is EvalFn qualifier ? (ctx => qualifier(ctx).ToObject()) : null;
+			Func<IContext, object> target = null;
+			if (call.Qualifier is IdentifierExpressionInfo name)
+			{
+				target = ctx => ResolveName(name.Name, ctx);
+			}
+			else if (call.Qualifier != null)
+			{
+				EvalFn qualifier = Compile(call.Qualifier, context);
+				target = ctx => qualifier(ctx).ToObject();
+			}
 			return ctx =>
 			{
 				if (target == null)

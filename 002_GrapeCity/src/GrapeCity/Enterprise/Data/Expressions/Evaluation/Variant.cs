@@ -98,7 +98,7 @@ namespace GrapeCity.Enterprise.Data.Expressions.Evaluation
 		public static explicit operator char(Variant v) => Conversions.ToChar(v._value);
 
 		// Integral values convert without overflow checks, so a hash of any integer kind never throws.
-		public static explicit operator int(Variant v) => v.IsIntegral ? unchecked((int)Convert.ToInt64(v._value is ulong u ? (long)u : v._value, CultureInfo.InvariantCulture)) : Conversions.ToInteger(v._value);
+		public static explicit operator int(Variant v) => v.IsIntegral ? unchecked((int)(long)v) : Conversions.ToInteger(v._value);
 		public static explicit operator long(Variant v) => v._value is ulong u ? unchecked((long)u) : v.IsIntegral ? Convert.ToInt64(v._value, CultureInfo.InvariantCulture) : Conversions.ToLong(v._value);
 		public static explicit operator ulong(Variant v) => v.IsIntegral ? unchecked((ulong)(long)v) : Conversions.ToULong(v._value);
 
