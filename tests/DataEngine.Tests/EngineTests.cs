@@ -39,6 +39,17 @@ namespace DataEngine.Tests
 		}
 
 		[Fact]
+		public void AnEmptyListShowsItsGroupContentOnceOnlyWhenItHandlesEmptyGroups()
+		{
+			var none = new[] { new Def.Filter("=Fields!Amount.Value", Def.FilterOperator.GreaterThan, new ExpressionInfo[] { "=100" }) };
+			DataTree<object>.List RunList(bool handleEmptyGroups) => (DataTree<object>.List)Top(Run(new Def.List("Big", null, none,
+				new Def.Group("Region", new ExpressionInfo[] { "=Fields!Region.Value" }, null), null, Fields("=Count(Fields!Amount.Value)"), handleEmptyGroups)))[0];
+
+			Assert.Empty(RunList(false).Groups);
+			Assert.Equal(new[] { new object[] { 0 } }, Groups(RunList(true)));
+		}
+
+		[Fact]
 		public void DataSetFiltersDropRecordsBeforeGrouping()
 		{
 			var report = new Def.Report("Report", Regions(new Def.DataSet("Sales",

@@ -28,6 +28,8 @@ namespace DataEngine.Tests
 			Assert.Equal("Sum(x)", constant.Value);
 			Assert.Equal(ExpressionInfo.Parse("=1 + Fields!A.Value * 2"), ExpressionInfo.Parse("=1+Fields!A.Value*2"));
 			Assert.NotEqual(ExpressionInfo.Parse("=(1 + 2) * 3"), ExpressionInfo.Parse("=1 + 2 * 3"));
+			Assert.Throws<System.ArgumentException>(() => ExpressionInfo.Parse("=Sum(Fields!Amount.Value"));
+			Assert.Throws<System.ArgumentException>(() => ExpressionInfo.Parse("=\"open"));
 		}
 
 		[Fact]
