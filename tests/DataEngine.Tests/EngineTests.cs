@@ -9,10 +9,6 @@ namespace DataEngine.Tests
 {
 	public class EngineTests
 	{
-		private static readonly RecordSet Sales = Records(new[] { "Region", "Product", "Amount" },
-			new object[] { "North", "Bolt", 5 }, new object[] { "South", "Nut", 12 }, new object[] { "North", "Nut", 7 },
-			new object[] { "East", "Bolt", 3 }, new object[] { "South", "Washer", 1 });
-
 		private static DataTree<object>.DataRegion Run(params Def.Region[] regions) => ReportProcessor.Run(Report("Sales", regions), Context(("Sales", Sales)));
 
 		[Fact]

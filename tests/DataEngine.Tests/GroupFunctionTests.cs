@@ -11,10 +11,6 @@ namespace DataEngine.Tests
 {
 	public class GroupFunctionTests
 	{
-		private static readonly RecordSet Sales = Records(new[] { "Region", "Product", "Amount" },
-			new object[] { "North", "Bolt", 5 }, new object[] { "South", "Nut", 12 }, new object[] { "North", "Nut", 7 },
-			new object[] { "East", "Bolt", 3 }, new object[] { "South", "Washer", 1 });
-
 		private static DataTree<object>.List RunRegions(ExpressionInfo[] groupFields, params ExpressionInfo[] detailFields)
 		{
 			var details = Grouped("Details", null, Fields(detailFields));

@@ -12,6 +12,13 @@ namespace DataEngine.Tests
 	/// </summary>
 	internal static class Reports
 	{
+		/// <summary>
+		/// Sales of three regions, in an order that mixes the regions.
+		/// </summary>
+		public static readonly RecordSet Sales = Records(new[] { "Region", "Product", "Amount" },
+			new object[] { "North", "Bolt", 5 }, new object[] { "South", "Nut", 12 }, new object[] { "North", "Nut", 7 },
+			new object[] { "East", "Bolt", 3 }, new object[] { "South", "Washer", 1 });
+
 		public static RecordSet Records(string[] fields, params object[][] rows) =>
 			new RecordSet(rows.Select((row, i) => new Record(i, fields, row)));
 
