@@ -38,14 +38,14 @@ namespace GrapeCity.Enterprise.Data.VisualBasicReplacement
 		public static DateTime DateAdd(string interval, double number, object dateValue) =>
 			MV.DateAndTime.DateAdd(interval, number, dateValue);
 
-		public static long DateDiff(DateInterval interval, DateTime date1, DateTime date2, FirstDayOfWeek dayOfWeek, FirstWeekOfYear weekOfYear) =>
+		public static long DateDiff(DateInterval interval, DateTime date1, DateTime date2, FirstDayOfWeek dayOfWeek = FirstDayOfWeek.Sunday, FirstWeekOfYear weekOfYear = FirstWeekOfYear.Jan1) =>
 			MV.DateAndTime.DateDiff((MV.DateInterval)interval, date1, date2, (MV.FirstDayOfWeek)dayOfWeek, (MV.FirstWeekOfYear)weekOfYear);
-		public static long DateDiff(string interval, object date1, object date2, FirstDayOfWeek dayOfWeek, FirstWeekOfYear weekOfYear) =>
+		public static long DateDiff(string interval, object date1, object date2, FirstDayOfWeek dayOfWeek = FirstDayOfWeek.Sunday, FirstWeekOfYear weekOfYear = FirstWeekOfYear.Jan1) =>
 			MV.DateAndTime.DateDiff(interval, date1, date2, (MV.FirstDayOfWeek)dayOfWeek, (MV.FirstWeekOfYear)weekOfYear);
 
-		public static int DatePart(DateInterval interval, DateTime dateValue, FirstDayOfWeek firstDayOfWeekValue, FirstWeekOfYear firstWeekOfYearValue) =>
+		public static int DatePart(DateInterval interval, DateTime dateValue, FirstDayOfWeek firstDayOfWeekValue = FirstDayOfWeek.Sunday, FirstWeekOfYear firstWeekOfYearValue = FirstWeekOfYear.Jan1) =>
 			MV.DateAndTime.DatePart((MV.DateInterval)interval, dateValue, (MV.FirstDayOfWeek)firstDayOfWeekValue, (MV.FirstWeekOfYear)firstWeekOfYearValue);
-		public static int DatePart(string interval, object dateValue, FirstDayOfWeek dayOfWeek, FirstWeekOfYear weekOfYear) =>
+		public static int DatePart(string interval, object dateValue, FirstDayOfWeek dayOfWeek = FirstDayOfWeek.Sunday, FirstWeekOfYear weekOfYear = FirstWeekOfYear.Jan1) =>
 			MV.DateAndTime.DatePart(interval, dateValue, (MV.FirstDayOfWeek)dayOfWeek, (MV.FirstWeekOfYear)weekOfYear);
 	}
 }

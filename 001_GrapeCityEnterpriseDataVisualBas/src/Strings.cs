@@ -21,26 +21,26 @@ namespace GrapeCity.Enterprise.Data.VisualBasicReplacement
 		public static char Chr(int charCode) => MV.Strings.Chr(charCode);
 		public static char ChrW(int charCode) => MV.Strings.ChrW(charCode);
 
-		public static string[] Filter(string[] source, string match, bool include, CompareMethod compare) =>
+		public static string[] Filter(string[] source, string match, bool include = true, CompareMethod compare = CompareMethod.Binary) =>
 			MV.Strings.Filter(source, match, include, (MV.CompareMethod)compare);
-		public static string[] Filter(object[] source, string match, bool include, CompareMethod compare) =>
+		public static string[] Filter(object[] source, string match, bool include = true, CompareMethod compare = CompareMethod.Binary) =>
 			MV.Strings.Filter(source, match, include, (MV.CompareMethod)compare);
 
-		public static string Format(object expression, string style) => MV.Strings.Format(expression, style);
-		public static string FormatCurrency(object expression, int numDigitsAfterDecimal, TriState includeLeadingDigit, TriState useParensForNegativeNumbers, TriState groupDigits) =>
+		public static string Format(object expression, string style = "") => MV.Strings.Format(expression, style);
+		public static string FormatCurrency(object expression, int numDigitsAfterDecimal = -1, TriState includeLeadingDigit = TriState.UseDefault, TriState useParensForNegativeNumbers = TriState.UseDefault, TriState groupDigits = TriState.UseDefault) =>
 			MV.Strings.FormatCurrency(expression, numDigitsAfterDecimal, (MV.TriState)includeLeadingDigit, (MV.TriState)useParensForNegativeNumbers, (MV.TriState)groupDigits);
-		public static string FormatNumber(object expression, int numDigitsAfterDecimal, TriState includeLeadingDigit, TriState useParensForNegativeNumbers, TriState groupDigits) =>
+		public static string FormatNumber(object expression, int numDigitsAfterDecimal = -1, TriState includeLeadingDigit = TriState.UseDefault, TriState useParensForNegativeNumbers = TriState.UseDefault, TriState groupDigits = TriState.UseDefault) =>
 			MV.Strings.FormatNumber(expression, numDigitsAfterDecimal, (MV.TriState)includeLeadingDigit, (MV.TriState)useParensForNegativeNumbers, (MV.TriState)groupDigits);
-		public static string FormatPercent(object expression, int numDigitsAfterDecimal, TriState includeLeadingDigit, TriState useParensForNegativeNumbers, TriState groupDigits) =>
+		public static string FormatPercent(object expression, int numDigitsAfterDecimal = -1, TriState includeLeadingDigit = TriState.UseDefault, TriState useParensForNegativeNumbers = TriState.UseDefault, TriState groupDigits = TriState.UseDefault) =>
 			MV.Strings.FormatPercent(expression, numDigitsAfterDecimal, (MV.TriState)includeLeadingDigit, (MV.TriState)useParensForNegativeNumbers, (MV.TriState)groupDigits);
-		public static string FormatDateTime(DateTime expression, DateFormat namedFormat) => MV.Strings.FormatDateTime(expression, (MV.DateFormat)namedFormat);
+		public static string FormatDateTime(DateTime expression, DateFormat namedFormat = DateFormat.GeneralDate) => MV.Strings.FormatDateTime(expression, (MV.DateFormat)namedFormat);
 
 		public static char GetChar(string str, int index) => MV.Strings.GetChar(str, index);
-		public static int InStr(string string1, string string2, CompareMethod compare) => MV.Strings.InStr(string1, string2, (MV.CompareMethod)compare);
-		public static int InStr(int start, string string1, string string2, CompareMethod compare) => MV.Strings.InStr(start, string1, string2, (MV.CompareMethod)compare);
-		public static int InStrRev(string stringCheck, string stringMatch, int start, CompareMethod compare) => MV.Strings.InStrRev(stringCheck, stringMatch, start, (MV.CompareMethod)compare);
-		public static string Join(string[] sourceArray, string delimiter) => MV.Strings.Join(sourceArray, delimiter);
-		public static string Join(object[] sourceArray, string delimiter) => MV.Strings.Join(sourceArray, delimiter);
+		public static int InStr(string string1, string string2, CompareMethod compare = CompareMethod.Binary) => MV.Strings.InStr(string1, string2, (MV.CompareMethod)compare);
+		public static int InStr(int start, string string1, string string2, CompareMethod compare = CompareMethod.Binary) => MV.Strings.InStr(start, string1, string2, (MV.CompareMethod)compare);
+		public static int InStrRev(string stringCheck, string stringMatch, int start = -1, CompareMethod compare = CompareMethod.Binary) => MV.Strings.InStrRev(stringCheck, stringMatch, start, (MV.CompareMethod)compare);
+		public static string Join(string[] sourceArray, string delimiter = " ") => MV.Strings.Join(sourceArray, delimiter);
+		public static string Join(object[] sourceArray, string delimiter = " ") => MV.Strings.Join(sourceArray, delimiter);
 
 		public static string LCase(string value) => MV.Strings.LCase(value);
 		public static string UCase(string value) => MV.Strings.UCase(value);

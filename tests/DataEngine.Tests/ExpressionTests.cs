@@ -60,6 +60,26 @@ namespace DataEngine.Tests
 			Assert.True((bool)Evaluate("=Fields!Missing.Value Is Nothing"));
 		}
 
+		[Fact]
+		public void CallsVbFunctionsInTheirShortFormsWithTheVbConstants()
+		{
+			Assert.Equal(3, (int)Evaluate("=InStr(\"abcd\", \"c\")"));
+			Assert.Equal(4, (int)Evaluate("=InStrRev(\"abcabc\", \"a\")"));
+			Assert.Equal(5, (int)Evaluate("=DatePart(\"m\", DateSerial(2024, 5, 6))"));
+			Assert.Equal("Hello World", (string)Evaluate("=StrConv(\"hello world\", vbProperCase)"));
+			Assert.Equal(0, (int)Evaluate("=StrComp(\"a\", \"A\", vbTextCompare)"));
+		}
+
+		[Fact]
+		public void ReadsMembersOfAFieldsValue()
+		{
+			var customer = new Record(0, new[] { "Customer", "Price" }, "Ada", 1.5);
+			Assert.Equal("ADA", (string)Evaluate("=Fields!Customer.Value.ToUpper()", customer));
+			Assert.Equal(2, (int)Evaluate("=Fields!Customer.Value.IndexOf(\"a\")", customer));
+			Assert.Equal(3, (int)Evaluate("=Fields!Customer.Value.Length", customer));
+			Assert.Equal("1.50", (string)Evaluate("=Fields!Price.Value.ToString(\"0.00\")", customer));
+		}
+
 		public sealed class ReportCode
 		{
 			public int Twice(int value) => value * 2;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Fennetix.Data.DataEngine.Functions;
 using GrapeCity.Enterprise.Data.DataEngine.Aggregates;
 using GrapeCity.Enterprise.Data.DataEngine.DataProcessing;
@@ -109,6 +110,11 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 			return _ => Variant.Null;
 		}
 
+		private static readonly Regex FieldMember = new Regex(@"^(Fields!\w+\.Value)\.(.+)$", RegexOptions.IgnoreCase);
+
+		private static bool IsFieldValue(ExpressionInfo expression) =>
+			expression is IdentifierExpressionInfo identifier && (identifier.FieldName != null || FieldMember.IsMatch(identifier.Name));
+
 		private static Record GetRecord(IContext ctx) => ctx is Context context ? context.Record : ctx.Data.FirstOrDefault();
 
 		private static EvalFn CompileName(IdentifierExpressionInfo identifier, CompileContext context)
@@ -123,6 +129,13 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 				int ordinal = context.FieldNameIndex.TryGetValue(fieldName, out int index) ? index : -1;
 				return ctx => GetRecord(ctx) is Record record && ordinal >= 0 && ordinal < record.Count ? record[ordinal] : Variant.Null;
 			}
+			Match member = FieldMember.Match(identifier.Name);
+			if (member.Success)
+			{
+				EvalFn field = CompileName(new IdentifierExpressionInfo(member.Groups[1].Value, member.Groups[1].Value), context);
+				string[] members = member.Groups[2].Value.Split('.');
+				return ctx => Variant.FromObject(GetMembers(field(ctx).ToObject(), members, 0));
+			}
 			return ctx => Variant.FromObject(ResolveName(identifier.Name, ctx));
 		}
 
@@ -133,12 +146,17 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 		private static object ResolveName(string name, IContext ctx)
 		{
 			string[] parts = name.Split('.');
-			object value = VbGlobals.Instance.GetProperty(parts[0]) ?? ctx.App?.GetValue(parts[0]);
-			for (int i = 1; i < parts.Length && value != null; i++)
-			{
-				value = value is IDynamicObject dynamic ? dynamic.GetValue(parts[i]) : DynamicDispatch.Invoke(parts[i], value, null);
-			}
+			object value = GetMembers(VbGlobals.Instance.GetProperty(parts[0]) ?? ctx.App?.GetValue(parts[0]), parts, 1);
 			return value ?? (parts.Length > 1 ? VbGlobals.Instance.GetProperty(parts[parts.Length - 1]) : null);
+		}
+
+		private static object GetMembers(object value, string[] names, int start)
+		{
+			for (int i = start; i < names.Length && value != null; i++)
+			{
+				value = value is IDynamicObject dynamic ? dynamic.GetValue(names[i]) : DynamicDispatch.Invoke(names[i], value, null);
+			}
+			return value;
 		}
 
 		private static EvalFn CompileOperator(CompoundExpressionInfo compound, CompileContext context)
@@ -235,7 +253,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 							: Variant.Null;
 				}
 			}
-			if (call.Qualifier == null || call.Qualifier is IdentifierExpressionInfo)
+			if (call.Qualifier == null || call.Qualifier is IdentifierExpressionInfo && !IsFieldValue(call.Qualifier))
 			{
 				EvalFn vbCall = CompileVbCall(call.Qualifier == null ? method : ((IdentifierExpressionInfo)call.Qualifier).Name + "." + method, method, args);
 				if (vbCall != null)
@@ -244,7 +262,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 				}
 			}
 			Func<IContext, object> target = null;
-			if (call.Qualifier is IdentifierExpressionInfo name)
+			if (call.Qualifier is IdentifierExpressionInfo name && !IsFieldValue(name))
 			{
 				target = ctx => ResolveName(name.Name, ctx);
 			}
