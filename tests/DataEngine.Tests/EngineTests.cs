@@ -35,6 +35,16 @@ namespace DataEngine.Tests
 		}
 
 		[Fact]
+		public void GroupSortsAndFiltersComputeTheAggregatesInsideLargerExpressions()
+		{
+			var filter = new Def.Filter("=Sum(Fields!Amount.Value) * 2", Def.FilterOperator.GreaterThan, new ExpressionInfo[] { "=Avg(Fields!Amount.Value) * 3" });
+			var sort = new Def.Sort("=-Sum(Fields!Amount.Value)", Def.SortDirection.Ascending);
+			var list = Top(Run(Grouped("Region", "=Fields!Region.Value", Fields(RegionAndSum), new[] { filter }, new[] { sort })))[0];
+
+			Assert.Equal(new[] { new object[] { "South", 13m }, new object[] { "North", 12m } }, Groups(list));
+		}
+
+		[Fact]
 		public void AnEmptyListShowsItsGroupContentOnceOnlyWhenItHandlesEmptyGroups()
 		{
 			var none = new[] { new Def.Filter("=Fields!Amount.Value", Def.FilterOperator.GreaterThan, new ExpressionInfo[] { "=100" }) };

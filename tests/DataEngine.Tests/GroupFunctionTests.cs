@@ -30,6 +30,15 @@ namespace DataEngine.Tests
 		}
 
 		[Fact]
+		public void RowNumbersKeepTheirRecordsThroughASortOnAScopedAggregate()
+		{
+			var sort = new Def.Sort("=Fields!Amount.Value / Sum(Fields!Amount.Value, \"Sales\")", Def.SortDirection.Descending);
+			var details = Groups(Top(ReportProcessor.Run(Report("Sales", Grouped("Details", null, Fields("=Fields!Amount.Value", "=RowNumber(Nothing)"), sort: new[] { sort })), Context(("Sales", Sales))))[0]);
+
+			Assert.Equal(new[] { new object[] { 12, 2 }, new object[] { 7, 3 }, new object[] { 5, 1 }, new object[] { 3, 4 }, new object[] { 1, 5 } }, details);
+		}
+
+		[Fact]
 		public void PreviousGivesThePreviousRowOrGroup()
 		{
 			var regions = RunRegions(new ExpressionInfo[] { "=Previous(Sum(Fields!Amount.Value))" }, "=Previous(Fields!Amount.Value)");
@@ -73,12 +82,28 @@ namespace DataEngine.Tests
 		}
 
 		[Fact]
+		public void AnAggregateOverANamedRegionInAGroupOrOverATablixReadsThatRegion()
+		{
+			var big = new Def.List("Big", null, new[] { new Def.Filter("=Fields!Amount.Value", Def.FilterOperator.GreaterThan, new ExpressionInfo[] { "=4" }) },
+				new Def.Group("Detail", null, null), null, Fields("=Fields!Amount.Value"), false);
+			var regions = Grouped("Region", "=Fields!Region.Value", new Def.Content(new ExpressionInfo[] { "=Fields!Region.Value", "=Sum(Fields!Amount.Value, \"Big\")" }, new[] { big }));
+			var grid = new Def.Tablix("Grid", new[] { new Def.Filter("=Fields!Region.Value", Def.FilterOperator.Equal, new ExpressionInfo[] { "North" }) },
+				new[] { new Def.TablixMember(null, null, null, null) }, new[] { new Def.TablixMember(new Def.Group("Region", new ExpressionInfo[] { "=Fields!Region.Value" }, null), null, null, null) },
+				null, new[] { new Def.TablixRow(new[] { Fields("=Sum(Fields!Amount.Value)") }) });
+			var report = new Def.Report("Report", Regions(new Def.DataSet("Sales", null, new Def.Content(new ExpressionInfo[] { "=Sum(Fields!Amount.Value, \"Grid\")" }, new Def.Region[] { regions, grid }))));
+			var dataSet = ReportProcessor.Run(report, Context(("Sales", Sales))).Scope.Regions[0];
+
+			Assert.Equal(new[] { new object[] { "North", 12m }, new object[] { "South", 12m }, new object[] { "East", null } }, Groups(dataSet.Scope.Regions[0]));
+			Assert.Equal(new object[] { 12m }, dataSet.Scope.Values);
+		}
+
+		[Fact]
 		public void InteractiveSortOrdersTheGroupsOfTheSortedScope()
 		{
-			var report = Report("Sales", Grouped("Region", "=Fields!Region.Value", Fields("=Fields!Region.Value", "=Sum(Fields!Amount.Value)")));
+			var report = Report("Sales", Grouped("Region", "=Fields!Region.Value", Fields("Region:", "=Fields!Region.Value", "=Sum(Fields!Amount.Value)")));
 			int listId = Top(ReportProcessor.Run(report, Context(("Sales", Sales))))[0].Scope.Id;
 			object[] Sorted(Def.SortDirection direction) => Groups(Top(ReportProcessor.Run(report, Context(("Sales", Sales)),
-				new InteractiveSortState { [listId] = new[] { new InteractiveSort("=Sum(Fields!Amount.Value)", "Region", direction) } }))[0]).Select(g => g[0]).ToArray();
+				new InteractiveSortState { [listId] = new[] { new InteractiveSort("=Sum(Fields!Amount.Value)", "Region", direction) } }))[0]).Select(g => g[1]).ToArray();
 
 			Assert.Equal(new object[] { "East", "North", "South" }, Sorted(Def.SortDirection.Ascending));
 			Assert.Equal(new object[] { "South", "North", "East" }, Sorted(Def.SortDirection.Descending));

@@ -59,6 +59,17 @@ namespace DataEngine.Tests
 		}
 
 		[Fact]
+		public void RowNumbersInAFilteredRowGroupRunOnOrRestartInTheirScope()
+		{
+			var filter = new Def.Filter("=Sum(Fields!Amount.Value, \"Region\")", Def.FilterOperator.GreaterThan, new ExpressionInfo[] { "=0" });
+			var regions = new Def.TablixMember(new Def.Group("Region", new ExpressionInfo[] { "=Fields!Region.Value" }, new[] { filter }), null,
+				Fields("=Fields!Region.Value", "=RowNumber(Nothing)", "=RowNumber(\"Region\")"), null);
+			var tablix = Run(Years, new[] { regions }, Row(Sum));
+
+			Assert.Equal(new[] { new object[] { "North", 3, 3 }, new object[] { "South", 6, 3 } }, tablix.RowMembers[0].Members.Select(m => m.Header.Values));
+		}
+
+		[Fact]
 		public void PreviousGivesTheSameColumnOfThePreviousRowGroup()
 		{
 			var tablix = Run(Years, new[] { Member("Region", "=Fields!Region.Value") }, Row("=Previous(Sum(Fields!Amount.Value))"));

@@ -37,7 +37,9 @@ namespace DataEngine.Tests
 			var b = Variant.FromObject("x");
 			Assert.Equal(a, b);
 			Assert.Equal(a.GetHashCode(), b.GetHashCode());
-			Assert.NotEqual(new Variant(1), new Variant(1L));
+			Assert.Equal(new Variant(1), new Variant(1L));
+			Assert.Equal(new Variant(1).GetHashCode(), new Variant(1m).GetHashCode());
+			Assert.NotEqual(new Variant(1), new Variant("1"));
 		}
 	}
 }

@@ -73,7 +73,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                     var groups = list.Groups;
                     if (_interactiveSort != null)
                     {
-                        var sort = ctx.GetSort(_interactiveSort, original.GroupContent);
+                        var sort = ctx.GetSort(_interactiveSort, original.GroupContent, def.GroupContent);
                         if(sort != null)
                         {
                             // Detail lists only take sorts with no scope, and grouped lists only
@@ -96,7 +96,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                         levels = hier.Select(p => p.Key).ToArray();
                     }
 
-                    var cs = MakeContexts(ctx, groups, levels, itemCompileContext.ScopeRunningValues);
+                    var cs = MakeContexts(ctx, groups, levels, itemCompileContext);
                     // Filtering and sorting happen after the contexts are built, so Previous links
                     // follow the pre-filter order.
                     cs = sortFn(filterFn(cs));
@@ -106,17 +106,20 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
             };
         }
 
-        private static IEnumerable<EvalContext> MakeContexts(EvalContext parent, Collections.IReadOnlyList<DataTree<Aggregate>.Scope> items,  int[] levels, HashSet<int> scopeRunningValues)
+        private static IEnumerable<EvalContext> MakeContexts(EvalContext parent, Collections.IReadOnlyList<DataTree<Aggregate>.Scope> items,  int[] levels, CompileContext compileContext)
         {
             EvalContext prevCell = null;
             int i = 0;
             foreach (var group in items)
             {
                 var level = levels != null ? levels[i] : 0;
-                var current = new EvalContext(group, parent, prevCell, scopeRunningValues: scopeRunningValues)
+                var current = new EvalContext(group, parent, prevCell, scopeRunningValues: compileContext.ScopeRunningValues)
                 {
                     Level = level
                 };
+                // The first context is seeded here, before the next one combines with it.
+                if (prevCell == null)
+                    RunningValueImpl.SeedRunningValues(current, compileContext.RunningValues);
                 if (levels != null)
                 {
                     int index = i;
@@ -228,14 +231,10 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
             {
                 // Only the first item of a sequence seeds its running values from its own
                 // aggregates; later items got theirs in the EvalContext constructor by combining
-                // with the previous item, and adding again here would throw on the duplicate key.
+                // with the previous item.
                 if (ctx.Previous == null)
                 {
-                    foreach (var runningValue in compileContext.RunningValues)
-                    {
-                        var aggregate = ctx.Scope.Values[runningValue];
-                        ctx.RunningValues.Add(runningValue, aggregate);
-                    }
+                    RunningValueImpl.SeedRunningValues(ctx, compileContext.RunningValues);
                 }
 
                 return new DataTree<object>.Scope(
@@ -525,7 +524,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                         Collections.IReadOnlyList<DataTree<Aggregate>.TablixMember> members = member.Members;
                         if (_interactiveSort != null)
                         {
-                            var sort = ctx.GetSort(_interactiveSort, original.Header);
+                            var sort = ctx.GetSort(_interactiveSort, original.Header, def.Header);
                             if(sort != null)
                             {
                                 members = DataTreeSort.Apply(members.ToArray(),
@@ -543,7 +542,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                             levels = hier.Select(p => p.Key).ToArray();
                         }
 
-                        var ctxs = MakeContexts(ctx.Parent, members, levels);
+                        var ctxs = MakeContexts(ctx.Parent, members, levels, compileContext);
                         ctxs = sortFn(filterFn(ctxs));
 
                         EvalContext prevCell = null;
@@ -573,7 +572,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
         }
 
         private static IEnumerable<EvalContext> MakeContexts(EvalContext parent,
-            Collections.IReadOnlyList<DataTree<Aggregate>.TablixMember> members, int[] levels)
+            Collections.IReadOnlyList<DataTree<Aggregate>.TablixMember> members, int[] levels, CompileContext compileContext)
         {
             //make evalcontext level by level
             EvalContext prevCell = null;
@@ -581,10 +580,12 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
             foreach (var member in members)
             {
                 var level = levels != null ? levels[i] : 0;
-                var current = new EvalContext(member, parent, prevCell)
+                var current = new EvalContext(member, parent, prevCell, compileContext.ScopeRunningValues)
                 {
                     Level = level
                 };
+                if (prevCell == null)
+                    RunningValueImpl.SeedRunningValues(current, compileContext.RunningValues);
                 if (levels != null)
                 {
                     var index = i;
@@ -704,8 +705,8 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                 Region = region;
             }
 
-            public EvalContext(DataTree<Aggregate>.TablixMember member, EvalContext parent, EvalContext previous = null)
-                : this(member.Header, parent, previous)
+            public EvalContext(DataTree<Aggregate>.TablixMember member, EvalContext parent, EvalContext previous = null, HashSet<int> scopeRunningValues = null)
+                : this(member.Header, parent, previous, scopeRunningValues: scopeRunningValues)
             {
                 Member = member;
             }
@@ -852,10 +853,16 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                 return RunningValueImpl.GetCellRunningValue(this, data);
             }
 
-            public DataTreeSort[] GetSort(InteractiveSortState store, Def.Content details)
+            public DataTreeSort[] GetSort(InteractiveSortState store, Def.Content details, Def.Content result)
             {
                 if (store == null || store.Count == 0)
                     return null;
+
+                // The aggregate half holds one value per distinct aggregate, so a field of the
+                // original content is read at the index its result field names, GetAggregate(i).
+                int ValueIndex(int field) => field >= 0 && result.Fields[field] is FunctionExpressionInfo f && f.MethodName == "GetAggregate" && f.Arguments.Length == 1
+                    ? Convert.ToInt32(f.Arguments[0].EvalConst(), CultureInfo.InvariantCulture)
+                    : -1;
 
                 var set = new HashSet<ExpressionInfo>();
                 var sort = new List<DataTreeSort>();
@@ -876,7 +883,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                             // A plain expression is matched against the list fields directly; an
                             // aggregate is matched to any field using the same function on the
                             // same first argument.
-                            var idx = agg == null || agg.Arguments == null || agg.Arguments.Length == 0 ?
+                            var idx = ValueIndex(agg == null || agg.Arguments == null || agg.Arguments.Length == 0 ?
                                 details.IndexOfListField(s.SortExpression) :
                                 //for Sum(...) search for any field with aggregate "Sum(...)"
                                 Array.FindIndex(details.Fields, fld =>
@@ -886,7 +893,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                                     return f.MethodName == AggregateFunctions.Name(agg.Func)
                                             && f.Arguments.Any()
                                             && f.Arguments[0].Equals(agg.Arguments[0]);
-                                });
+                                }));
 
                             if (idx >= 0)
                                 sort.Add(new DataTreeSort(s.SortExpressionScope, idx, s.Direction));
@@ -894,7 +901,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                                 sort.Add(new DataTreeSort(s.SortExpressionScope, ExpressionEvaluation.Eval.Compile(s.SortExpression.Replace( // when replacing fields with GetValue(index)
                                     expr =>                                                             // need to ensure the GetValue returns same type as the original expression
                                         {
-                                            var i = Array.FindIndex(details.Fields, fld => fld == expr);
+                                            var i = ValueIndex(Array.FindIndex(details.Fields, fld => fld == expr));
                                             if (i < 0)
                                                 return expr;
                                             return new FunctionExpressionInfo("", expr.ResultType, null, "GetValue",
@@ -1375,6 +1382,17 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 
                 return prevAggregate.Combine(scope.CellRunningValues[new CellAggregateKey(data[0], data[1], data[2])])
                     .GetValue();
+            }
+
+            /// <summary>
+            /// A running value that is already there is kept.
+            /// </summary>
+            public static void SeedRunningValues(EvalContext ctx, IEnumerable<int> runningValues)
+            {
+                foreach (var runningValue in runningValues)
+                {
+                    ctx.RunningValues.TryAdd(runningValue, ctx.Scope.Values[runningValue]);
+                }
             }
 
             public static void CombineRunningValues(EvalContext ctx)

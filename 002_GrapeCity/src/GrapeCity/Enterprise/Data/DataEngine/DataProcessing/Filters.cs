@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GrapeCity.Enterprise.Data.DataEngine.Aggregates;
+using GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing;
+using GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation;
 using GrapeCity.Enterprise.Data.Expressions;
 using GrapeCity.Enterprise.Data.Expressions.Evaluation;
+using GrapeCity.Enterprise.Data.Expressions.Tools;
 using Microsoft.VisualBasic.CompilerServices;
 
 namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
@@ -105,14 +108,33 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 		}
 
 		/// <summary>
-		/// Evaluates the fields over the records of an execution context: aggregate calls over them
-		/// all, any other expression on the first record.
+		/// Evaluates the fields over the records of an execution context as group fields are: each
+		/// aggregate over them all, a part without aggregates on the first record, and what stands
+		/// around them on their values.
 		/// </summary>
 		public static EvalFn<ExecutionContext> MakeFieldsFn(IEnumerable<ExpressionInfo> fields, Def.Content groupContent, Def.DataSet dataSet)
 		{
-			var aggregates = fields.Select(f => f is FunctionExpressionInfo fn && AggregateHelper.Describe(fn) == null ? ExpressionInfo.Parse("=First(" + f.Expression + ")") : f);
-			Func<ExecutionContext, Aggregate[]> fieldsFn = AggregateImpl.MakeFn(EvalEx.MakeCompileContext(dataSet), aggregates);
-			return ctx => fieldsFn(ctx).Select(a => a.GetValue()).ToArray();
+			Eval.CompileContext compileContext = EvalEx.MakeCompileContext(dataSet);
+			var aggregates = new List<ExpressionInfo>();
+			ExpressionInfo Request(ExpressionInfo aggregate)
+			{
+				aggregates.Add(aggregate);
+				return new IdentifierExpressionInfo("", "Fields!Aggregate" + (aggregates.Count - 1) + ".Value");
+			}
+			Eval.EvalFn[] outer = fields.Select(f => Eval.Compile(f.Replace(e =>
+				e.IsNullOrEmpty() || e.IsConstant ? e
+				: e is FunctionExpressionInfo fn && fn.Qualifier == null && AggregateHelper.Describe(fn) != null
+					|| compileContext.ResolveAggregateFunction(e) != AggregateDataProviderExtension.NoAggregate ? Request(e)
+				: !ExpressionProcessor.ContainsAggregates(e) ? Request(new FunctionExpressionInfo("", ExpressionResultType.Unknown, null, "First", e))
+				: e))).ToArray();
+			Func<ExecutionContext, Aggregate[]> aggregatesFn = AggregateImpl.MakeFn(compileContext, aggregates);
+			string[] names = aggregates.Select((a, i) => "Aggregate" + i).ToArray();
+			return ctx =>
+			{
+				var values = new Record(0, names, aggregatesFn(ctx).Select(a => a.GetValue().ToObject()).ToArray());
+				var context = new Eval.Context(values, null, ctx.ExpressionContext, ctx.DataSets.LookupStore);
+				return outer.Select(fn => fn(context)).ToArray();
+			};
 		}
 	}
 }

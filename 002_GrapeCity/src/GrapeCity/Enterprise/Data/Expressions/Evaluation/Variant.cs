@@ -134,11 +134,14 @@ namespace GrapeCity.Enterprise.Data.Expressions.Evaluation
 			return 0;
 		}
 
-		public bool Equals(Variant other) => _type == other._type && Equals(_value, other._value);
+		/// <summary>
+		/// Numbers of any kind are equal by value, as VB's = compares them; other values by kind and value.
+		/// </summary>
+		public bool Equals(Variant other) => IsNumeric && other.IsNumeric ? CompareTo(other) == 0 : _type == other._type && Equals(_value, other._value);
 
 		public override bool Equals(object obj) => obj is Variant v && Equals(v);
 
-		public override int GetHashCode() => _value == null ? 0 : _value.GetHashCode();
+		public override int GetHashCode() => IsNumeric ? ((double)this).GetHashCode() : _value == null ? 0 : _value.GetHashCode();
 
 		public override string ToString() => _type + ": " + Convert.ToString(_value, CultureInfo.InvariantCulture);
 	}

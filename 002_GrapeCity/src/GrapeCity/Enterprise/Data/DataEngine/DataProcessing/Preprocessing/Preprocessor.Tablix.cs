@@ -74,7 +74,8 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
 
             public Pair<Def.Region> Build(AggregateScope parent, int index)
             {
-                var scope = new AggregateScope(_tablix, parent, index);
+                // The parent may have registered this tablix's scope already, as ProcessRegion reuses it.
+                var scope = parent?.Regions.FirstOrDefault(t => t.Name == _tablix.Name) ?? new AggregateScope(_tablix, parent, index);
                 var contentPair = ProcessContent(scope, _tablix.Content);
                 var aggrFilters = _tablix.Filters;
                 var sorts = ProcessSort(scope, _tablix.Sorts);

@@ -56,8 +56,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
             // Child regions get scopes up front, in content order, so that references between
             // sibling regions can resolve; only DataSet children get a provider getter, looked up
             // by name.
-            scope.Regions.AddRange(region.Content.Regions.Select((r, i) => new AggregateScope(r, scope, i, rsp != null && r != null && r is Def.DataSet ? () =>
-                    rsp.GetAggregateDataProvider(r.Name) : null)));
+            RegisterRegions(scope, region.Content, rsp);
             // Filters stay on the aggregate half only; the result half gets null filters because
             // rows are already filtered in the single pass.
             var aggrFilters = region.Filters;
@@ -68,6 +67,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
                     // Group content gets a fresh scope under the list scope, so aggregates inside
                     // a group are computed per group rather than over the whole list.
                     AggregateScope scopeReset = new AggregateScope(list.Group, scope, null, false, TablixPosition.None, -1);
+                    RegisterRegions(scopeReset, list.GroupContent ?? Def.Content.Empty, rsp);
                     var sort = ProcessSort(scopeReset, list.Sort);
                     var grp = ProcessGroup(scopeReset, list.Group);
                     var groupContent = ProcessContent(scopeReset, list.GroupContent, rsp);
@@ -113,6 +113,12 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
                     );
             }
         }
+        private static void RegisterRegions(AggregateScope scope, Def.Content content, RecordSetProvider rsp)
+        {
+            scope.Regions.AddRange(content.Regions.Select((r, i) => new AggregateScope(r, scope, i, rsp != null && r != null && r is Def.DataSet ? () =>
+                    rsp.GetAggregateDataProvider(r.Name) : null)));
+        }
+
         private static Pair<Def.Group> ProcessGroup(AggregateScope scope, Def.Group grp)
         {
             if (grp == null)
