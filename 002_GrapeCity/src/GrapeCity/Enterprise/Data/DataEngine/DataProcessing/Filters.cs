@@ -116,6 +116,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 		{
 			Eval.CompileContext compileContext = EvalEx.MakeCompileContext(dataSet);
 			var aggregates = new List<ExpressionInfo>();
+			// Each aggregate is read back as the field AggregateN of a record that holds their values.
 			ExpressionInfo Request(ExpressionInfo aggregate)
 			{
 				aggregates.Add(aggregate);
