@@ -20,6 +20,14 @@ namespace DataEngine.Tests
 		}
 
 		[Fact]
+		public void ToDoubleWidensASingleAndTheSignOfAnUnsignedZeroIsZero()
+		{
+			Assert.Equal(VariantType.Double, Call("ToDouble", new Variant(1.5f)).Type);
+			Assert.Equal(new Variant(0), Call("Sign", new Variant(0UL)));
+			Assert.Equal(new Variant(1), Call("Sign", new Variant(7UL)));
+		}
+
+		[Fact]
 		public void MultipleArgumentFunctionsTakeTheirArgumentsInOrder()
 		{
 			Variant Call3(string name, params Variant[] args) => FunctionRegistry.FindMultipleArgumentsFunction(name)(args);

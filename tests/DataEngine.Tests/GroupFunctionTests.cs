@@ -107,6 +107,12 @@ namespace DataEngine.Tests
 
 			Assert.Equal(new object[] { "East", "North", "South" }, Sorted(Def.SortDirection.Ascending));
 			Assert.Equal(new object[] { "South", "North", "East" }, Sorted(Def.SortDirection.Descending));
+
+			// A list with no group holds one group of all records, which a sort leaves as it is.
+			var all = Report("Sales", new Def.List("All", null, null, null, null, Fields("=Sum(Fields!Amount.Value)"), false));
+			int allId = Top(ReportProcessor.Run(all, Context(("Sales", Sales))))[0].Scope.Id;
+			Assert.Equal(new[] { new object[] { 28m } }, Groups(Top(ReportProcessor.Run(all, Context(("Sales", Sales)),
+				new InteractiveSortState { [allId] = new[] { new InteractiveSort("=Sum(Fields!Amount.Value)", "Region", Def.SortDirection.Ascending) } }))[0]));
 		}
 
 		private sealed class SummedAmounts : IAggregateDataProvider

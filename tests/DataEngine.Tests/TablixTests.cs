@@ -70,6 +70,31 @@ namespace DataEngine.Tests
 		}
 
 		[Fact]
+		public void AnUnscopedRunningValueInACellRunsOnAcrossTheGroupsAndTablixesAroundIt()
+		{
+			var running = Fields("=RunningValue(Fields!Amount.Value, Sum, Nothing)");
+			Def.Tablix Grid(string name, Def.Content cell) => new Def.Tablix(name, null, new[] { Member(null, "x") }, new[] { Member(null, "y") }, null, new[] { new Def.TablixRow(new[] { cell }) });
+			DataTree<object>.List RunRegions(Def.Region region) =>
+				(DataTree<object>.List)Top(ReportProcessor.Run(Report("Sales", Grouped("Region", "=Fields!Region.Value", Regions(region))), Context(("Sales", Sales))))[0];
+			DataTree<object>.Scope Cell(DataTree<object>.DataRegion grid) => ((DataTree<object>.Tablix)grid).Body[0].Cells[0];
+
+			var cities = RunRegions(Grouped("City", "=Fields!City.Value", Regions(Grid("Grid", running))));
+			Assert.Equal(new object[] { 12m, 15m, 28m, 30m }, cities.Groups.SelectMany(g => ((DataTree<object>.List)g.Regions[0]).Groups).Select(c => Cell(c.Regions[0]).Values[0]));
+
+			var nested = RunRegions(Grid("Outer", Regions(Grid("Inner", running))));
+			Assert.Equal(new object[] { 15m, 30m }, nested.Groups.Select(g => Cell(Cell(g.Regions[0]).Regions[0]).Values[0]));
+		}
+
+		[Fact]
+		public void ALeafAskedForTwiceKeepsItsId()
+		{
+			var leaves = new[] { new object(), new object(), new object() };
+			var id = TablixImpl.MakeIdFn(() => leaves);
+
+			Assert.Equal(new[] { 1, 1, 0, 2 }, new[] { id(leaves[1]), id(leaves[1]), id(leaves[0]), id(leaves[2]) });
+		}
+
+		[Fact]
 		public void PreviousGivesTheSameColumnOfThePreviousRowGroup()
 		{
 			var tablix = Run(Years, new[] { Member("Region", "=Fields!Region.Value") }, Row("=Previous(Sum(Fields!Amount.Value))"));

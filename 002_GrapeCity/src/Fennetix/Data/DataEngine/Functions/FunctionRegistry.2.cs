@@ -327,7 +327,7 @@ namespace Fennetix.Data.DataEngine.Functions
                         return new Variant(Convert.ToDouble((ulong) v0));
 
                     case VariantType.Single:
-                        return v0;
+                        return new Variant(Convert.ToDouble((float) v0));
 
                     case VariantType.Double:
                         return new Variant(Convert.ToDouble((double) v0));
@@ -480,7 +480,7 @@ namespace Fennetix.Data.DataEngine.Functions
             /// </summary>
             public static Variant ToString(Variant v0, Variant v1)
             {
-                if ((v0.Type == VariantType.Integer) || (v1.Type == VariantType.Integer))
+                if ((v0.Type == VariantType.Integer) || (v1.Type == VariantType.Integer && v0.Type != VariantType.Long))
                 {
                     return new Variant(Convert.ToString((int) v0, (int) v1));
                 }

@@ -357,7 +357,7 @@ namespace Fennetix.Data.DataEngine.Functions
                 {
                     case VariantType.Int32: return new Variant(Math.Sign((int)v0));
                     case VariantType.Int64: return new Variant(Math.Sign((long)v0));
-                    case VariantType.UInt64: return new Variant(1);
+                    case VariantType.UInt64: return new Variant((ulong)v0 == 0 ? 0 : 1);
                     case VariantType.Single: return new Variant(Math.Sign((float)v0));  
                     // Math.Sign throws ArithmeticException when the value is NaN.
                     case VariantType.Double: return new Variant(Math.Sign((double)v0));  

@@ -80,7 +80,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                             // take sorts aimed at their own group name.
                             groups = DataTreeSort.Apply(groups.ToArray(),
                                 (!isDetail
-                                    ? sort.Where(s => s.SortExpressionScope == def.Group.Name)
+                                    ? sort.Where(s => s.SortExpressionScope == def.Group?.Name)
                                     : sort.Where(s => String.IsNullOrEmpty(s.SortExpressionScope))).ToArray()).ToReadOnlyList();
                         }
                     }
@@ -291,7 +291,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                     // need combine last tablix's prev contextRunningValues
                     if (indexes.Length > 3 && compileContext.Tablix != null)
                     {
-                        //compile Tablix's parent compile context
+                        //compile the outermost Tablix's parent compile context, where GetCellRunningValue starts its walk
                         var parent = compileContext.Tablix.Parent;
                         foreach (var index in func.Arguments.Skip(3).Select(a => Convert.ToInt32(a.EvalConst(), CultureInfo.InvariantCulture)).ToArray())
                         {
@@ -351,7 +351,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                     {
                         Row = i,
                         Column = j,
-                        Tablix = compileContext,
+                        Tablix = compileContext.Tablix ?? compileContext,
                         Name = def.Name
                     }, cell1, cell2))
                 .ToArray()).ToArray();
@@ -650,6 +650,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                 {
                     Row = parent.Row;
                     Column = parent.Column;
+                    Tablix = parent.Tablix;
                 }
             }
 
@@ -1359,19 +1360,16 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                 // returns null.
                 ctx = GetLastTablixContext(ctx);
                 ctx = ctx.Parent;
-                // When the scope above the tablix has no previous sibling there is nothing earlier
-                // to add, and only the cell's own running value is returned.
-                if (ctx.Previous != null)
+                // Each scope above the tablix adds the running value of its previous sibling, so
+                // the cell's value runs on across the outer groups too.
+                foreach (var index in data.Skip(3))
                 {
-                    foreach (var index in data.Skip(3))
+                    var prevValue = ctx.Previous?.GetRunningValue(index);
+                    ctx = ctx.Parent;
+                    if (prevValue != null)
                     {
-                        var prevValue = ctx.Previous?.GetRunningValue(index);
-                        ctx = ctx.Parent;
-                        if (prevValue != null)
-                        {
-                            //Keep this result aggregate
-                            prevAggregate = prevAggregate != null ? prevAggregate.Combine(prevValue) : prevValue;
-                        }
+                        //Keep this result aggregate
+                        prevAggregate = prevAggregate != null ? prevAggregate.Combine(prevValue) : prevValue;
                     }
                 }
 

@@ -41,11 +41,10 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
         while (iterator.MoveNext()) {
           var itm = iterator.Current;
           if (itm == member)
-            return index++;
+            return map[itm] = index++;
           map[itm] = index++;
         }
-        // Reached when the member is not among the leaves, or was already returned once without
-        // being stored in the map.
+        // Reached when the member is not among the leaves.
         throw new InvalidOperationException("Bad code path");
       };
     }

@@ -112,6 +112,8 @@ namespace GrapeCity.Enterprise.Data.DataEngine.Extensions
                         _list.Add(_enumerator.Current);
                     }
                 }
+                else
+                    throw _exception;
             }
 
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -172,6 +174,8 @@ namespace GrapeCity.Enterprise.Data.DataEngine.Extensions
                         throw new ArgumentOutOfRangeException("index");
                     }
 
+                    if (_list == null)
+                        throw new ArgumentOutOfRangeException("index");
                     return _list[i];
                 }
             }

@@ -84,8 +84,9 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
     }
 
     /// <summary>
-    /// Walks up toward the root and uses the nearest ancestor that has a provider. If none has one,
-    /// it falls back to this scope's own provider. Returns NoAggregate when nothing yields one.
+    /// Uses the parent's provider, else this scope's own, so a nested data set reads its fields
+    /// with its own provider; with neither, the nearest ancestor that has one. Returns NoAggregate
+    /// when nothing yields one.
     /// </summary>
     public AggregateFunction GetAggregateFunction(string fieldName) {
       var agg = Parent == null ? _aggregateDataProvider?.Invoke() : null;

@@ -166,7 +166,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
                                 root = root.Parent;
                             }
                             if (root != null && !string.IsNullOrEmpty(root.Name))
-                                agg = new AggregateInfo(agg.Func, agg.Arguments, root.Name, false, agg.IsRecursive);
+                                agg = new AggregateInfo(agg.Func, agg.Arguments, root.Name, agg.IsRecursive, agg.IsNested);
                         }
                         return RequestAggregate(scope, agg);
                     }
