@@ -531,9 +531,9 @@ namespace Fennetix.Data.DataEngine.Functions
                 long outLength = (long) (1.3333333333333333 * inArray.Length);
                 // Padding is added only when the count is not already a multiple of four, so 12
                 // bytes stays at 16 chars.
-                if ((outLength % ((long) 4)) != 0)
+                if ((outLength % 4) != 0)
                 {
-                    outLength += ((long) 4) - (outLength % ((long) 4));
+                    outLength += 4 - (outLength % 4);
                 }
                 // Chars the conversion does not write keep their default '\0' in the returned
                 // array.

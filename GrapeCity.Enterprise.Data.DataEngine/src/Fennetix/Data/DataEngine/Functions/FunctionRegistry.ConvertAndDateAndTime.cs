@@ -394,10 +394,10 @@ namespace Fennetix.Data.DataEngine.Functions
                 {
                     throw new ArgumentException("Wrong arguments count");
                 }
-                int arg = (int)v[0];
+                int iYear = (int)v[0];
                 int iMonth = (int)v[1];
                 int iDay = (int)v[2];
-                return new Variant(GrapeCity.Enterprise.Data.VisualBasicReplacement.DateAndTime.DateSerial(arg, iMonth, iDay));
+                return new Variant(GrapeCity.Enterprise.Data.VisualBasicReplacement.DateAndTime.DateSerial(iYear, iMonth, iDay));
             }
 
             /// <summary>

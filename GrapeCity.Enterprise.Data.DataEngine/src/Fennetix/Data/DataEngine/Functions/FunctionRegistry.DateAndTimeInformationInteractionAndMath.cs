@@ -64,9 +64,9 @@ namespace Fennetix.Data.DataEngine.Functions
                 else
                 {
                     string arg_0 = (string)v[0];
-                    double arg_3 = (double)v[1];
-                    object arg_4 = v[2].ToObject();
-                    return new Variant(GrapeCity.Enterprise.Data.VisualBasicReplacement.DateAndTime.DateAdd(arg_0, arg_3, arg_4));
+                    double arg_1b = (double)v[1];
+                    object arg_2b = v[2].ToObject();
+                    return new Variant(GrapeCity.Enterprise.Data.VisualBasicReplacement.DateAndTime.DateAdd(arg_0, arg_1b, arg_2b));
                 }
             }
 
@@ -185,17 +185,17 @@ namespace Fennetix.Data.DataEngine.Functions
                 }
                 else
                 {
-                    GrapeCity.Enterprise.Data.VisualBasicReplacement.DateInterval arg_1b = (GrapeCity.Enterprise.Data.VisualBasicReplacement.DateInterval)v[0].ToObject();
-                    DateTime arg_2b = (DateTime)v[1];
-                    GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstDayOfWeek arg_3b = (GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstDayOfWeek)v[2].ToObject();
+                    GrapeCity.Enterprise.Data.VisualBasicReplacement.DateInterval arg_0b = (GrapeCity.Enterprise.Data.VisualBasicReplacement.DateInterval)v[0].ToObject();
+                    DateTime arg_1b = (DateTime)v[1];
+                    GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstDayOfWeek arg_2b = (GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstDayOfWeek)v[2].ToObject();
                     if (v.Length == 3)
                     {
-                        return new Variant(GrapeCity.Enterprise.Data.VisualBasicReplacement.DateAndTime.DatePart(arg_1b, arg_2b, arg_3b, GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstWeekOfYear.Jan1));
+                        return new Variant(GrapeCity.Enterprise.Data.VisualBasicReplacement.DateAndTime.DatePart(arg_0b, arg_1b, arg_2b, GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstWeekOfYear.Jan1));
                     }
                     else
                     {
-                        GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstWeekOfYear arg_4b = (GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstWeekOfYear)v[3].ToObject();
-                        return new Variant(GrapeCity.Enterprise.Data.VisualBasicReplacement.DateAndTime.DatePart(arg_1b, arg_2b, arg_3b, arg_4b));
+                        GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstWeekOfYear arg_3b = (GrapeCity.Enterprise.Data.VisualBasicReplacement.FirstWeekOfYear)v[3].ToObject();
+                        return new Variant(GrapeCity.Enterprise.Data.VisualBasicReplacement.DateAndTime.DatePart(arg_0b, arg_1b, arg_2b, arg_3b));
                     }
                 }
             }

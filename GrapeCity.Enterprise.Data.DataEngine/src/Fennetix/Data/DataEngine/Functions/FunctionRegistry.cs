@@ -5,7 +5,6 @@ namespace Fennetix.Data.DataEngine.Functions
 
     internal partial class FunctionRegistry
     {
-        // Methods
         public static Func<Variant, Variant> FindSingleArgumentFunction(string fn)
         {
             // Maps an expression function name to its one-argument built-in, or returns null when
@@ -16,7 +15,6 @@ namespace Fennetix.Data.DataEngine.Functions
             // bare name, a short namespace form and, for Math and Convert, a full System-qualified
             // form; all spellings of one function return the same delegate target, so adding a new
             // alias only needs another upper-case label in the matching group.
-            Func<Variant, Variant> func;
             // The invariant culture keeps matching stable under any current culture, so that for
             // example "isdigit" still becomes "ISDIGIT" where culture-specific casing rules would
             // change the letter i.
@@ -27,97 +25,97 @@ namespace Fennetix.Data.DataEngine.Functions
                 case "ACOS":
                 case "SYSTEM.MATH.ACOS":
                 case "MATH.ACOS":
-                    return new Func<Variant, Variant>(MathFunctions.Acos);
+                    return MathFunctions.Acos;
 
                 case "SYSTEM.MATH.ASIN":
                 case "MATH.ASIN":
                 case "ASIN":
-                    return new Func<Variant, Variant>(MathFunctions.Asin);
+                    return MathFunctions.Asin;
 
                 case "SYSTEM.MATH.ATAN":
                 case "ATAN":
                 case "MATH.ATAN":
-                    return new Func<Variant, Variant>(MathFunctions.Atan);
+                    return MathFunctions.Atan;
 
                 case "MATH.COS":
                 case "COS":
                 case "SYSTEM.MATH.COS":
-                    return new Func<Variant, Variant>(MathFunctions.Cos);
+                    return MathFunctions.Cos;
 
                 case "MATH.COSH":
                 case "COSH":
                 case "SYSTEM.MATH.COSH":
-                    return new Func<Variant, Variant>(MathFunctions.Cosh);
+                    return MathFunctions.Cosh;
 
                 case "SYSTEM.MATH.EXP":
                 case "MATH.EXP":
                 case "EXP":
-                    return new Func<Variant, Variant>(MathFunctions.Exp);
+                    return MathFunctions.Exp;
 
                 case "SYSTEM.MATH.LOG":
                 case "MATH.LOG":
                 case "LOG":
-                    return new Func<Variant, Variant>(MathFunctions.Log);
+                    return MathFunctions.Log;
 
                 case "SYSTEM.MATH.LOG10":
                 case "MATH.LOG10":
                 case "LOG10":
-                    return new Func<Variant, Variant>(MathFunctions.Log10);
+                    return MathFunctions.Log10;
 
                 case "SYSTEM.MATH.SIN":
                 case "MATH.SIN":
                 case "SIN":
-                    return new Func<Variant, Variant>(MathFunctions.Sin);
+                    return MathFunctions.Sin;
 
                 case "SINH":
                 case "SYSTEM.MATH.SINH":
                 case "MATH.SINH":
-                    return new Func<Variant, Variant>(MathFunctions.Sinh);
+                    return MathFunctions.Sinh;
 
                 case "SYSTEM.MATH.SQRT":
                 case "MATH.SQRT":
                 case "SQRT":
-                    return new Func<Variant, Variant>(MathFunctions.Sqrt);
+                    return MathFunctions.Sqrt;
 
                 case "TAN":
                 case "SYSTEM.MATH.TAN":
                 case "MATH.TAN":
-                    return new Func<Variant, Variant>(MathFunctions.Tan);
+                    return MathFunctions.Tan;
 
                 case "MATH.TANH":
                 case "TANH":
                 case "SYSTEM.MATH.TANH":
-                    return new Func<Variant, Variant>(MathFunctions.Tanh);
+                    return MathFunctions.Tanh;
 
                 case "SYSTEM.MATH.ROUND":
                 case "MATH.ROUND":
                 case "ROUND":
-                    return new Func<Variant, Variant>(MathFunctions.Round);
+                    return MathFunctions.Round;
 
                 case "SYSTEM.MATH.SIGN":
                 case "SIGN":
                 case "MATH.SIGN":
-                    return new Func<Variant, Variant>(MathFunctions.Sign);
+                    return MathFunctions.Sign;
 
                 case "MATH.TRUNCATE":
                 case "SYSTEM.MATH.TRUNCATE":
                 case "TRUNCATE":
-                    return new Func<Variant, Variant>(MathFunctions.Truncate);
+                    return MathFunctions.Truncate;
 
                 case "CEILING":
                 case "SYSTEM.MATH.CEILING":
                 case "MATH.CEILING":
-                    return new Func<Variant, Variant>(MathFunctions.Ceiling);
+                    return MathFunctions.Ceiling;
 
                 case "MATH.ABS":
                 case "ABS":
                 case "SYSTEM.MATH.ABS":
-                    return new Func<Variant, Variant>(MathFunctions.Abs);
+                    return MathFunctions.Abs;
 
                 case "SYSTEM.MATH.FLOOR":
                 case "MATH.FLOOR":
                 case "FLOOR":
-                    return new Func<Variant, Variant>(MathFunctions.Floor);
+                    return MathFunctions.Floor;
 
                 // Convert functions can also be called bare, so "ToInt32" and
                 // "System.Convert.ToInt32" resolve to the same delegate. Adding a bare alias here
@@ -126,52 +124,52 @@ namespace Fennetix.Data.DataEngine.Functions
                 case "SYSTEM.CONVERT.TOBOOLEAN":
                 case "TOBOOLEAN":
                 case "CONVERT.TOBOOLEAN":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToBoolean);
+                    return ConvertFunctions.ToBoolean;
 
                 case "SYSTEM.CONVERT.TOINT32":
                 case "CONVERT.TOINT32":
                 case "TOINT32":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToInt32);
+                    return ConvertFunctions.ToInt32;
 
                 case "TOINT64":
                 case "SYSTEM.CONVERT.TOINT64":
                 case "CONVERT.TOINT64":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToInt64);
+                    return ConvertFunctions.ToInt64;
 
                 case "CONVERT.TOUINT64":
                 case "TOUINT64":
                 case "SYSTEM.CONVERT.TOUINT64":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToUInt64);
+                    return ConvertFunctions.ToUInt64;
 
                 case "CONVERT.TOSINGLE":
                 case "TOSINGLE":
                 case "SYSTEM.CONVERT.TOSINGLE":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToSingle);
+                    return ConvertFunctions.ToSingle;
 
                 case "SYSTEM.CONVERT.TODOUBLE":
                 case "CONVERT.TODOUBLE":
                 case "TODOUBLE":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToDouble);
+                    return ConvertFunctions.ToDouble;
 
                 case "CONVERT.TODECIMAL":
                 case "SYSTEM.CONVERT.TODECIMAL":
                 case "TODECIMAL":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToDecimal);
+                    return ConvertFunctions.ToDecimal;
 
                 case "SYSTEM.CONVERT.TODATETIME":
                 case "CONVERT.TODATETIME":
                 case "TODATETIME":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToDateTime);
+                    return ConvertFunctions.ToDateTime;
 
                 case "SYSTEM.CONVERT.TOSTRING":
                 case "CONVERT.TOSTRING":
                 case "TOSTRING":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToString);
+                    return ConvertFunctions.ToString;
 
                 case "CONVERT.GETTYPECODE":
                 case "SYSTEM.CONVERT.GETTYPECODE":
                 case "GETTYPECODE":
-                    return new Func<Variant, Variant>(ConvertFunctions.GetTypeCode);
+                    return ConvertFunctions.GetTypeCode;
 
                 // The bare name "ISDBNULL" belongs to the Convert group; the Information group
                 // further down only accepts the qualified "INFORMATION.ISDBNULL", so the bare
@@ -179,74 +177,74 @@ namespace Fennetix.Data.DataEngine.Functions
                 case "CONVERT.ISDBNULL":
                 case "ISDBNULL":
                 case "SYSTEM.CONVERT.ISDBNULL":
-                    return new Func<Variant, Variant>(ConvertFunctions.IsDBNull);
+                    return ConvertFunctions.IsDBNull;
 
                 case "CONVERT.TOBASE64STRING":
                 case "SYSTEM.CONVERT.TOBASE64STRING":
                 case "TOBASE64STRING":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToBase64String);
+                    return ConvertFunctions.ToBase64String;
 
                 case "SYSTEM.CONVERT.FROMBASE64STRING":
                 case "CONVERT.FROMBASE64STRING":
                 case "FROMBASE64STRING":
-                    return new Func<Variant, Variant>(ConvertFunctions.FromBase64String);
+                    return ConvertFunctions.FromBase64String;
 
                 case "SYSTEM.CONVERT.TOCHAR":
                 case "CONVERT.TOCHAR":
                 case "TOCHAR":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToChar);
+                    return ConvertFunctions.ToChar;
 
                 case "CONVERT.TOSBYTE":
                 case "TOSBYTE":
                 case "SYSTEM.CONVERT.TOSBYTE":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToSByte);
+                    return ConvertFunctions.ToSByte;
 
                 case "SYSTEM.CONVERT.TOBYTE":
                 case "CONVERT.TOBYTE":
                 case "TOBYTE":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToByte);
+                    return ConvertFunctions.ToByte;
 
                 case "CONVERT.TOINT16":
                 case "SYSTEM.CONVERT.TOINT16":
                 case "TOINT16":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToInt16);
+                    return ConvertFunctions.ToInt16;
 
                 case "SYSTEM.CONVERT.TOUINT16":
                 case "CONVERT.TOUINT16":
                 case "TOUINT16":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToUInt16);
+                    return ConvertFunctions.ToUInt16;
 
                 case "SYSTEM.CONVERT.TOUINT32":
                 case "CONVERT.TOUINT32":
                 case "TOUINT32":
-                    return new Func<Variant, Variant>(ConvertFunctions.ToUInt32);
+                    return ConvertFunctions.ToUInt32;
 
                 // Parse methods have no bare alias and must be qualified with the type name, with
                 // or without the System prefix, because a bare "PARSE" could not tell the target
                 // type apart.
                 case "SYSTEM.BOOLEAN.PARSE":
                 case "BOOLEAN.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.BooleanParse);
+                    return ConvertFunctions.StaticMethods.BooleanParse;
 
                 case "SYSTEM.CHAR.PARSE":
                 case "CHAR.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharParse);
+                    return ConvertFunctions.StaticMethods.CharParse;
 
                 case "DATETIME.PARSE":
                 case "SYSTEM.DATETIME.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.DateTimeParse);
+                    return ConvertFunctions.StaticMethods.DateTimeParse;
 
                 case "DECIMAL.PARSE":
                 case "SYSTEM.DECIMAL.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.DecimalParse);
+                    return ConvertFunctions.StaticMethods.DecimalParse;
 
                 case "SYSTEM.SINGLE.PARSE":
                 case "SINGLE.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.SingleParse);
+                    return ConvertFunctions.StaticMethods.SingleParse;
 
                 case "SYSTEM.DOUBLE.PARSE":
                 case "DOUBLE.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.DoubleParse);
+                    return ConvertFunctions.StaticMethods.DoubleParse;
 
                 // The C# keyword spelling "SHORT" is accepted as well as the type name "INT16", so
                 // "Short.Parse" and "Int16.Parse" both map to Int16Parse.
@@ -254,7 +252,7 @@ namespace Fennetix.Data.DataEngine.Functions
                 case "INT16.PARSE":
                 case "SYSTEM.SHORT.PARSE":
                 case "SHORT.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.Int16Parse);
+                    return ConvertFunctions.StaticMethods.Int16Parse;
 
                 // "INTEGER" is accepted as an alias for Int32 here, alongside the type name
                 // "INT32", so "Integer.Parse" and "Int32.Parse" both map to Int32Parse.
@@ -262,7 +260,7 @@ namespace Fennetix.Data.DataEngine.Functions
                 case "INTEGER.PARSE":
                 case "INT32.PARSE":
                 case "SYSTEM.INTEGER.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.Int32Parse);
+                    return ConvertFunctions.StaticMethods.Int32Parse;
 
                 // "LONG" is accepted as an alias for Int64, so "Long.Parse" and "Int64.Parse" both
                 // map to Int64Parse.
@@ -270,294 +268,293 @@ namespace Fennetix.Data.DataEngine.Functions
                 case "SYSTEM.LONG.PARSE":
                 case "SYSTEM.INT64.PARSE":
                 case "LONG.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.Int64Parse);
+                    return ConvertFunctions.StaticMethods.Int64Parse;
 
                 case "SYSTEM.UINT16.PARSE":
                 case "UINT16.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.UInt16Parse);
+                    return ConvertFunctions.StaticMethods.UInt16Parse;
 
                 case "SYSTEM.UINT32.PARSE":
                 case "UINT32.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.UInt32Parse);
+                    return ConvertFunctions.StaticMethods.UInt32Parse;
 
                 case "UINT64.PARSE":
                 case "SYSTEM.UINT64.PARSE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.UInt64Parse);
+                    return ConvertFunctions.StaticMethods.UInt64Parse;
 
                 // Char case conversions and character tests are reachable only through the
                 // qualified "CHAR." form, with or without the System prefix; a bare "TOUPPER" or
                 // "ISDIGIT" falls through to the null result.
                 case "SYSTEM.CHAR.TOUPPER":
                 case "CHAR.TOUPPER":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharToUpper);
+                    return ConvertFunctions.StaticMethods.CharToUpper;
 
                 case "SYSTEM.CHAR.TOLOWER":
                 case "CHAR.TOLOWER":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharToLower);
+                    return ConvertFunctions.StaticMethods.CharToLower;
 
                 case "SYSTEM.CHAR.ISWHITESPACE":
                 case "CHAR.ISWHITESPACE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsWhiteSpace);
+                    return ConvertFunctions.StaticMethods.CharIsWhiteSpace;
 
                 case "CHAR.ISUPPER":
                 case "SYSTEM.CHAR.ISUPPER":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsUpper);
+                    return ConvertFunctions.StaticMethods.CharIsUpper;
 
                 case "CHAR.ISLOWER":
                 case "SYSTEM.CHAR.ISLOWER":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsLower);
+                    return ConvertFunctions.StaticMethods.CharIsLower;
 
                 case "SYSTEM.CHAR.ISLETTER":
                 case "CHAR.ISLETTER":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsLetter);
+                    return ConvertFunctions.StaticMethods.CharIsLetter;
 
                 case "SYSTEM.CHAR.ISPUNCTUATION":
                 case "CHAR.ISPUNCTUATION":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsPunctuation);
+                    return ConvertFunctions.StaticMethods.CharIsPunctuation;
 
                 case "SYSTEM.CHAR.ISDIGIT":
                 case "CHAR.ISDIGIT":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsDigit);
+                    return ConvertFunctions.StaticMethods.CharIsDigit;
 
                 case "SYSTEM.CHAR.ISSEPARATOR":
                 case "CHAR.ISSEPARATOR":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsSeparator);
+                    return ConvertFunctions.StaticMethods.CharIsSeparator;
 
                 case "SYSTEM.CHAR.ISSURROGATE":
                 case "CHAR.ISSURROGATE":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsSurrogate);
+                    return ConvertFunctions.StaticMethods.CharIsSurrogate;
 
                 case "CHAR.ISSYMBOL":
                 case "SYSTEM.CHAR.ISSYMBOL":
-                    return new Func<Variant, Variant>(ConvertFunctions.StaticMethods.CharIsSymbol);
+                    return ConvertFunctions.StaticMethods.CharIsSymbol;
 
                 // Conversion, date, information, interaction, string and random functions take
                 // only a bare name or a single namespace prefix, and have no System-qualified
                 // form.
                 case "CONVERSION.CBOOL":
                 case "CBOOL":
-                    return new Func<Variant, Variant>(ConversionFunctions.CBool);
+                    return ConversionFunctions.CBool;
 
                 case "CDATE":
                 case "CONVERSION.CDATE":
-                    return new Func<Variant, Variant>(ConversionFunctions.CDate);
+                    return ConversionFunctions.CDate;
 
                 case "CONVERSION.CDBL":
                 case "CDBL":
-                    return new Func<Variant, Variant>(ConversionFunctions.CDbl);
+                    return ConversionFunctions.CDbl;
 
                 case "CONVERSION.CDEC":
                 case "CDEC":
-                    return new Func<Variant, Variant>(ConversionFunctions.CDec);
+                    return ConversionFunctions.CDec;
 
                 case "CINT":
                 case "CONVERSION.CINT":
-                    return new Func<Variant, Variant>(ConversionFunctions.CInt);
+                    return ConversionFunctions.CInt;
 
                 case "CONVERSION.CLNG":
                 case "CLNG":
-                    return new Func<Variant, Variant>(ConversionFunctions.CLng);
+                    return ConversionFunctions.CLng;
 
                 case "CONVERSION.COBJ":
                 case "COBJ":
-                    return new Func<Variant, Variant>(ConversionFunctions.CObj);
+                    return ConversionFunctions.CObj;
 
                 case "CSTR":
                 case "CONVERSION.CSTR":
-                    return new Func<Variant, Variant>(ConversionFunctions.CStr);
+                    return ConversionFunctions.CStr;
 
                 case "CONVERSION.FIX":
                 case "FIX":
                     // "FIX" and "INT" below are separate labels with separate targets, so a change
                     // to one does not affect the other.
-                    return new Func<Variant, Variant>(ConversionFunctions.Fix);
+                    return ConversionFunctions.Fix;
 
                 case "CONVERSION.HEX":
                 case "HEX":
-                    return new Func<Variant, Variant>(ConversionFunctions.Hex);
+                    return ConversionFunctions.Hex;
 
                 // The bare name "INT" is only matched exactly; names like "INT32.PARSE" are full
                 // separate labels, so they never reach this case.
                 case "CONVERSION.INT":
                 case "INT":
-                    return new Func<Variant, Variant>(ConversionFunctions.Int);
+                    return ConversionFunctions.Int;
 
                 case "CONVERSION.OCT":
                 case "OCT":
-                    return new Func<Variant, Variant>(ConversionFunctions.Oct);
+                    return ConversionFunctions.Oct;
 
                 case "STR":
                 case "CONVERSION.STR":
-                    return new Func<Variant, Variant>(ConversionFunctions.Str);
+                    return ConversionFunctions.Str;
 
                 case "CONVERSION.CSHORT":
                 case "CSHORT":
-                    return new Func<Variant, Variant>(ConversionFunctions.CShort);
+                    return ConversionFunctions.CShort;
 
                 case "CONVERSION.CCHAR":
                 case "CCHAR":
-                    return new Func<Variant, Variant>(ConversionFunctions.CChar);
+                    return ConversionFunctions.CChar;
 
                 case "CONVERSION.CBYTE":
                 case "CBYTE":
-                    return new Func<Variant, Variant>(ConversionFunctions.CByte);
+                    return ConversionFunctions.CByte;
 
                 case "CONVERSION.CSNG":
                 case "CSNG":
-                    return new Func<Variant, Variant>(ConversionFunctions.CSng);
+                    return ConversionFunctions.CSng;
 
                 case "CONVERSION.VAL":
                 case "VAL":
-                    return new Func<Variant, Variant>(ConversionFunctions.Val);
+                    return ConversionFunctions.Val;
 
                 case "DATEVALUE":
                 case "DATEANDTIME.DATEVALUE":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.DateValue);
+                    return DateAndTimeFunctions.DateValue;
 
                 case "DATEANDTIME.DAY":
                 case "DAY":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.Day);
+                    return DateAndTimeFunctions.Day;
 
                 case "DATEANDTIME.HOUR":
                 case "HOUR":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.Hour);
+                    return DateAndTimeFunctions.Hour;
 
                 case "DATEANDTIME.MINUTE":
                 case "MINUTE":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.Minute);
+                    return DateAndTimeFunctions.Minute;
 
                 case "DATEANDTIME.MONTH":
                 case "MONTH":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.Month);
+                    return DateAndTimeFunctions.Month;
 
                 case "SECOND":
                 case "DATEANDTIME.SECOND":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.Second);
+                    return DateAndTimeFunctions.Second;
 
                 case "DATEANDTIME.TIMEVALUE":
                 case "TIMEVALUE":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.TimeValue);
+                    return DateAndTimeFunctions.TimeValue;
 
                 case "DATEANDTIME.YEAR":
                 case "YEAR":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.Year);
+                    return DateAndTimeFunctions.Year;
 
                 case "DATEANDTIME.WEEKDAYNAME":
                 case "WEEKDAYNAME":
-                    return new Func<Variant, Variant>(DateAndTimeFunctions.WeekdayName);
+                    return DateAndTimeFunctions.WeekdayName;
 
                 case "INFORMATION.ISARRAY":
                 case "ISARRAY":
-                    return new Func<Variant, Variant>(InformationFunctions.IsArray);
+                    return InformationFunctions.IsArray;
 
                 case "INFORMATION.ISDATE":
                 case "ISDATE":
-                    return new Func<Variant, Variant>(InformationFunctions.IsDate);
+                    return InformationFunctions.IsDate;
 
                 case "INFORMATION.ISNOTHING":
                 case "ISNOTHING":
-                    return new Func<Variant, Variant>(InformationFunctions.IsNothing);
+                    return InformationFunctions.IsNothing;
 
                 case "INFORMATION.ISNUMERIC":
                 case "ISNUMERIC":
-                    return new Func<Variant, Variant>(InformationFunctions.IsNumeric);
+                    return InformationFunctions.IsNumeric;
 
                 case "INFORMATION.ISERROR":
                 case "ISERROR":
-                    return new Func<Variant, Variant>(InformationFunctions.IsError);
+                    return InformationFunctions.IsError;
 
                 case "INFORMATION.ISDBNULL":
-                    return new Func<Variant, Variant>(InformationFunctions.IsDBNull);
+                    return InformationFunctions.IsDBNull;
 
                 // Only the single-argument form of Switch is resolved here, since this lookup is
                 // limited to one-argument functions.
                 case "INTERACTION.SWITCH":
                 case "SWITCH":
-                    return new Func<Variant, Variant>(InteractionFunctions.Switch);
+                    return InteractionFunctions.Switch;
 
                 case "ASC":
                 case "STRINGS.ASC":
-                    return new Func<Variant, Variant>(StringFunctions.Asc);
+                    return StringFunctions.Asc;
 
                 case "STRINGS.ASCW":
                 case "ASCW":
-                    return new Func<Variant, Variant>(StringFunctions.AscW);
+                    return StringFunctions.AscW;
 
                 case "CHR":
                 case "STRINGS.CHR":
-                    return new Func<Variant, Variant>(StringFunctions.Chr);
+                    return StringFunctions.Chr;
 
                 case "STRINGS.CHRW":
                 case "CHRW":
-                    return new Func<Variant, Variant>(StringFunctions.ChrW);
+                    return StringFunctions.ChrW;
 
                 case "FORMATCURRENCY":
                 case "STRINGS.FORMATCURRENCY":
-                    return new Func<Variant, Variant>(StringFunctions.FormatCurrency);
+                    return StringFunctions.FormatCurrency;
 
                 case "FORMATDATETIME":
                 case "STRINGS.FORMATDATETIME":
-                    return new Func<Variant, Variant>(StringFunctions.FormatDateTime);
+                    return StringFunctions.FormatDateTime;
 
                 case "STRINGS.FORMATNUMBER":
                 case "FORMATNUMBER":
-                    return new Func<Variant, Variant>(StringFunctions.FormatNumber);
+                    return StringFunctions.FormatNumber;
 
                 case "STRINGS.FORMATPERCENT":
                 case "FORMATPERCENT":
-                    return new Func<Variant, Variant>(StringFunctions.FormatPercent);
+                    return StringFunctions.FormatPercent;
 
                 // Join and Split are resolved here in their one-argument forms only.
                 case "JOIN":
                 case "STRINGS.JOIN":
-                    return new Func<Variant, Variant>(StringFunctions.Join);
+                    return StringFunctions.Join;
 
                 case "LCASE":
                 case "STRINGS.LCASE":
-                    return new Func<Variant, Variant>(StringFunctions.LCase);
+                    return StringFunctions.LCase;
 
                 case "STRINGS.LEN":
                 case "LEN":
-                    return new Func<Variant, Variant>(StringFunctions.Len);
+                    return StringFunctions.Len;
 
                 case "LTRIM":
                 case "STRINGS.LTRIM":
-                    return new Func<Variant, Variant>(StringFunctions.LTrim);
+                    return StringFunctions.LTrim;
 
                 case "RTRIM":
                 case "STRINGS.RTRIM":
-                    return new Func<Variant, Variant>(StringFunctions.RTrim);
+                    return StringFunctions.RTrim;
 
                 case "STRINGS.SPACE":
                 case "SPACE":
-                    return new Func<Variant, Variant>(StringFunctions.Space);
+                    return StringFunctions.Space;
 
                 case "SPLIT":
                 case "STRINGS.SPLIT":
-                    return new Func<Variant, Variant>(StringFunctions.Split);
+                    return StringFunctions.Split;
 
                 case "STRINGS.STRREVERSE":
                 case "STRREVERSE":
-                    return new Func<Variant, Variant>(StringFunctions.StrReverse);
+                    return StringFunctions.StrReverse;
 
                 case "TRIM":
                 case "STRINGS.TRIM":
-                    return new Func<Variant, Variant>(StringFunctions.Trim);
+                    return StringFunctions.Trim;
 
                 case "STRINGS.UCASE":
                 case "UCASE":
-                    return new Func<Variant, Variant>(StringFunctions.UCase);
+                    return StringFunctions.UCase;
 
                 // Rnd is registered for its one-argument form, so "Rnd" and "VBMath.Rnd" both map
                 // here.
                 case "VBMATH.RND":
                 case "RND":
-                    return new Func<Variant, Variant>(VbMathFunctions.Rnd);
+                    return VbMathFunctions.Rnd;
             }
             // An unknown name, including an empty string, ends here with a null result, so callers
             // must check for null before invoking the returned function.
-            func = null;
-            return func;
+            return null;
         }
     }
 }
