@@ -94,15 +94,15 @@ namespace GrapeCity.Enterprise.Data.DataEngine
 		/// </summary>
 		public static int EvalHashCode<T>(IList<T> list)
 		{
-			int num = 0;
+			int hash = 0;
 			foreach (T item in list)
 			{
 				if (item != null)
 				{
-					num ^= item.GetHashCode();
+					hash ^= item.GetHashCode();
 				}
 			}
-			return num;
+			return hash;
 		}
 	}
 }

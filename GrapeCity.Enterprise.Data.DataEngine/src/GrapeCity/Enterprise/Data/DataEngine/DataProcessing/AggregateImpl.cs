@@ -56,29 +56,29 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 			}
 		}
 
-		private static readonly Aggregate[] EmptyAggegates = new Aggregate[0];
+		private static readonly Aggregate[] EmptyAggregates = new Aggregate[0];
 
 		public static Func<ExecutionContext, Aggregate[]> MakeFn(CompileContext context, IEnumerable<ExpressionInfo> fields)
 		{
 			Aggr[] aggrs = fields.Select((ExpressionInfo f) => MakeAggr(context, f)).ToArray();
 			if (aggrs.Length == 0)
 			{
-				return (ExecutionContext _) => EmptyAggegates;
+				return (ExecutionContext _) => EmptyAggregates;
 			}
 			// When every aggregate is First, only the first record is needed, so the loop stops
 			// after it.
 			bool onlyFirst = aggrs.All((Aggr a) => a.Func == AggregateFunction.First);
 			return delegate (ExecutionContext exc)
 			{
-				Aggregate[] aggregate2 = aggrs.Select((Aggr a) => Aggregate.Create(a.Func)).ToArray();
-				Context context2 = new Context(exc.Data, exc.ExpressionContext, exc.DataSets.LookupStore);
+				Aggregate[] aggregates = aggrs.Select((Aggr a) => Aggregate.Create(a.Func)).ToArray();
+				Context dataContext = new Context(exc.Data, exc.ExpressionContext, exc.DataSets.LookupStore);
 				// With no records, one pass still runs with a null record so that First and Last
 				// get a value.
 				if (exc.Data.Records.Any())
 				{
 					foreach (Record record in exc.Data.Records)
 					{
-						Accumulate(new Context(record, context2, exc.ExpressionContext, exc.DataSets.LookupStore), aggrs, aggregate2);
+						Accumulate(new Context(record, dataContext, exc.ExpressionContext, exc.DataSets.LookupStore), aggrs, aggregates);
 						if (onlyFirst)
 						{
 							break;
@@ -87,9 +87,9 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 				}
 				else
 				{
-					Accumulate(new Context(null, context2, exc.ExpressionContext, exc.DataSets.LookupStore), aggrs, aggregate2);
+					Accumulate(new Context(null, dataContext, exc.ExpressionContext, exc.DataSets.LookupStore), aggrs, aggregates);
 				}
-				return aggregate2;
+				return aggregates;
 			};
 		}
 
@@ -126,8 +126,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
 					}
 					else if (variant.Type == VariantType.Array && variant.ToObject() is object[] collection)
 					{
-						object[] array = collection;
-						foreach (object value in array)
+						foreach (object value in collection)
 						{
 							((ISingleArgumentAggregate)aggregates[i]).Accumulate(Variant.FromObject(value));
 						}

@@ -238,7 +238,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing
                 }
 
                 return new DataTree<object>.Scope(
-                                fieldFns.Select(fn => (object) fn(ctx).ToObject()).ToArray(),
+                                fieldFns.Select(fn => fn(ctx).ToObject()).ToArray(),
                                         () => regionFns.ZipEx(ctx.Scope.Regions,
                                             (fn, r) =>
                                                 fn(new EvalContext(r, ctx, scopeRunningValues: compileContext.ScopeRunningValues))).ToArray(), ctx.Scope.Id);

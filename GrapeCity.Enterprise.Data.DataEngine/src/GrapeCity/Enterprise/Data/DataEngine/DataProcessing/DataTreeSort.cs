@@ -43,12 +43,12 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing {
       var comparer = new SortingImpl.Comparer(i => sort[i].Direction);
       return items
         .OrderBy(g => sort.Select(t => {
-          var g1 = getItem(g);
+          var scope = getItem(g);
           // Expression keys see no record (Record.Empty) and get at the aggregates only through
           // SortContext.
           if (t.FieldIndex < 0)
-            return t.EvalFn(new Eval.Context(Record.Empty, new SortContext(g1.Values), null, 0));
-          return g1.Values[t.FieldIndex].GetValue();
+            return t.EvalFn(new Eval.Context(Record.Empty, new SortContext(scope.Values), null, 0));
+          return scope.Values[t.FieldIndex].GetValue();
         }).ToArray(), comparer)
         .ToArray();
     }

@@ -32,10 +32,10 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 			}
 			if (_instance != null)
 			{
-				object value2 = _instance.GetValue(name);
-				if (value2 != null)
+				object instanceValue = _instance.GetValue(name);
+				if (instanceValue != null)
 				{
-					return value2;
+					return instanceValue;
 				}
 			}
 			return _module.GetValue(name);

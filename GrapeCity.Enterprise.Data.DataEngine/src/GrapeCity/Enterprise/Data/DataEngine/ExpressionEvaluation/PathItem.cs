@@ -13,23 +13,17 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 		/// Format is a type letter, '_', then comma-separated indexes, e.g. "G_1,2" gives Group
 		/// with {1,2}. Only R, G and M read indexes, and an index-bearing item with no '_' throws.
 		/// </summary>
-		internal static PathItem Parse(string ts)
+		internal static PathItem Parse(string text)
 		{
-			string[] array = ts.Split(new char[1]
-			{
-				'_'
-			});
-			PathItemType type = array[0].Equals("R") ? PathItemType.Region
-				: array[0].Equals("C") ? PathItemType.Cell
-				: array[0].Equals("G") ? PathItemType.Group
-				: array[0].Equals("M") ? PathItemType.Member
-				: array[0].Equals("S") ? PathItemType.Static
-				: array[0].Equals("T") ? PathItemType.Total
+			string[] parts = text.Split('_');
+			PathItemType type = parts[0].Equals("R") ? PathItemType.Region
+				: parts[0].Equals("C") ? PathItemType.Cell
+				: parts[0].Equals("G") ? PathItemType.Group
+				: parts[0].Equals("M") ? PathItemType.Member
+				: parts[0].Equals("S") ? PathItemType.Static
+				: parts[0].Equals("T") ? PathItemType.Total
 				: PathItemType.None;
-			return new PathItem(type, (type == PathItemType.Region || type == PathItemType.Group || type == PathItemType.Member) ? array[1].Split(new char[1]
-			{
-				','
-			}).Where((string a) => a.Length > 0).Select(int.Parse).ToArray() : new int[0]);
+			return new PathItem(type, (type == PathItemType.Region || type == PathItemType.Group || type == PathItemType.Member) ? parts[1].Split(',').Where((string a) => a.Length > 0).Select(int.Parse).ToArray() : new int[0]);
 		}
 
 		internal bool IsRegion => Type == PathItemType.Region;

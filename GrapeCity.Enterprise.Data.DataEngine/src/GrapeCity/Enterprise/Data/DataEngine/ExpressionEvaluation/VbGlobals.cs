@@ -53,11 +53,11 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 			{
 				return value;
 			}
-			if (!_properties.TryGetValue(name, out Func<object> value2))
+			if (!_properties.TryGetValue(name, out Func<object> getter))
 			{
 				return null;
 			}
-			return value2();
+			return getter();
 		}
 
 		public bool IsFunctionDefined(string name)
@@ -80,10 +80,10 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 		private void LoadFuncs(Type type)
 		{
 			// Overloads are grouped by name, and DynamicDispatch picks among them at call time.
-			foreach (IGrouping<string, MethodInfo> item in from m in type.GetTypeInfo().GetMethods(BindingFlags.Static | BindingFlags.Public)
+			foreach (IGrouping<string, MethodInfo> overloads in from m in type.GetTypeInfo().GetMethods(BindingFlags.Static | BindingFlags.Public)
 														   group m by m.Name)
 			{
-				string name = item.Key;
+				string name = overloads.Key;
 				if (!_funcs.ContainsKey(name))
 				{
 					_funcs.Add(name, (object[] args) => DynamicDispatch.InvokeStatic(name, type, args));
@@ -92,13 +92,13 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 			PropertyInfo[] properties = type.GetTypeInfo().GetProperties(BindingFlags.Static | BindingFlags.Public);
 			foreach (PropertyInfo propertyInfo in properties)
 			{
-				string name2 = propertyInfo.Name;
-				if (!_funcs.ContainsKey(name2))
+				string propertyName = propertyInfo.Name;
+				if (!_funcs.ContainsKey(propertyName))
 				{
 					Func<object, object> fn = DynamicMethods.CompileGetter(type, propertyInfo);
 					// A property is also callable as a function, but only with no arguments; any
 					// arguments give null.
-					_funcs.Add(name2, delegate (object[] args)
+					_funcs.Add(propertyName, delegate (object[] args)
 					{
 						if (args.Length != 0)
 						{
@@ -106,7 +106,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.ExpressionEvaluation
 						}
 						return fn(null);
 					});
-					_properties.Add(name2, () => fn(null));
+					_properties.Add(propertyName, () => fn(null));
 				}
 			}
 		}

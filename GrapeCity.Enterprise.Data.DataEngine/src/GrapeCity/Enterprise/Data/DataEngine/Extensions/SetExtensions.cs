@@ -20,13 +20,13 @@ namespace GrapeCity.Enterprise.Data.DataEngine.Extensions
 
 			public int Compare(T x, T y)
 			{
-				int valueField = _selector(x);
-				int valueField2 = _selector(y);
-				if (valueField < valueField2)
+				int xIndex = _selector(x);
+				int yIndex = _selector(y);
+				if (xIndex < yIndex)
 				{
 					return -1;
 				}
-				if (valueField > valueField2)
+				if (xIndex > yIndex)
 				{
 					return 1;
 				}
@@ -55,8 +55,8 @@ namespace GrapeCity.Enterprise.Data.DataEngine.Extensions
 		{
 			int i1 = 0;
 			int i2 = 0;
-			int index = default(int);
-			int i = default(int);
+			int lastKey = 0;
+			int count = 0;
 			while (i1 < first.Count && i2 < second.Count)
 			{
 				T f1 = first[i1];
@@ -65,12 +65,12 @@ namespace GrapeCity.Enterprise.Data.DataEngine.Extensions
 				int v2 = indexSelector(f2);
 				if (v1 == v2)
 				{
-					// Equal keys that repeat are yielded only once; i counts yielded items, so the
+					// Equal keys that repeat are yielded only once; count counts yielded items, so the
 					// first match is always emitted.
-					if (i == 0 || v1 != index)
+					if (count == 0 || v1 != lastKey)
 					{
-						i++;
-						index = v1;
+						count++;
+						lastKey = v1;
 						yield return f1;
 					}
 					i1++;
@@ -92,9 +92,9 @@ namespace GrapeCity.Enterprise.Data.DataEngine.Extensions
 			// Iterates the shorter list and searches the longer one.
 			if (first.Count > second.Count)
 			{
-				IReadOnlyList<T> readOnlyList = first;
+				IReadOnlyList<T> longer = first;
 				first = second;
-				second = readOnlyList;
+				second = longer;
 			}
 			IndexComparer<T> comparer = new IndexComparer<T>(indexSelector);
 			int start = 0;

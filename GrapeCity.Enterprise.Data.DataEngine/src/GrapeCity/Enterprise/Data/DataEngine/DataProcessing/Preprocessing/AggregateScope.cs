@@ -114,7 +114,7 @@ namespace GrapeCity.Enterprise.Data.DataEngine.DataProcessing.Preprocessing
     {
       return new[] { current, current.Column }
         .Select((from, axis) => from.ResolveScope(t => StringComparer.InvariantCultureIgnoreCase.Equals(t.Name, name), (scope, steps) => makeResult(scope, steps, axis)))
-        .FirstOrDefault(t => (object) t != null);
+        .FirstOrDefault(t => t != null);
     }
 
     public static TR ResolveScope<TR>(this AggregateScope scope, Predicate<AggregateScope> predicate, Func<AggregateScope, int, TR> makeResult)
