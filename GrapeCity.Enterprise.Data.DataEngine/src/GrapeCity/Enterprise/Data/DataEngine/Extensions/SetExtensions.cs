@@ -65,8 +65,8 @@ namespace GrapeCity.Enterprise.Data.DataEngine.Extensions
 				int v2 = indexSelector(f2);
 				if (v1 == v2)
 				{
-					// Equal keys that repeat are yielded only once; count counts yielded items, so the
-					// first match is always emitted.
+					// Equal keys that repeat are yielded only once; count is the number yielded so far,
+					// so the first match is always emitted.
 					if (count == 0 || v1 != lastKey)
 					{
 						count++;
